@@ -196,7 +196,7 @@ namespace BattleHavoc
             // The first call plays the sound and keeps the instance. Later calls only resume it if
             // it is not already playing.
             if (AwardSoundEffectInstance == null)
-                AwardSoundEffectInstance = AwardSoundEffect.Play();
+                AwardSoundEffectInstance = AwardSoundEffect.Play(1.0f);
             else
             {
                 if (AwardSoundEffectInstance.State != SoundState.Playing)
@@ -296,7 +296,7 @@ namespace BattleHavoc
                 if (DrawText)
                 {
                     // The shadow takes the panel's alpha so it fades out together with the text.
-                    Color textShadow = new Color(0, 0, 0, PanelDrawColor.A);
+                    Color textShadow = new Color(0, 0, 0, (int)PanelDrawColor.A);
                     Vector2 TitleTextPos = new Vector2(PanelPosition.X - PanelStretchSize + 40, PanelPosition.Y - 38f);
                     Vector2 shadow = new Vector2(TitleTextPos.X + 1, TitleTextPos.Y + 1);
                     ParentModule.SpriteBatch.DrawString(TitleFont, ActiveAward.Title, shadow, textShadow);

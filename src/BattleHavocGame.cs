@@ -6,7 +6,6 @@ using DreamscapeEngine;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.ContentManagement;
 
 
 namespace BattleHavoc

@@ -13,12 +13,10 @@ using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Damage;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Decorations;
 using DreamscapeEngine.Game.Entities.Management;
 using DreamscapeEngine.Game.Entities.Objects;
 using DreamscapeEngine.Game.Level;
 using DreamscapeEngine.Game.Objects.Devices;
-using DreamscapeEngine.Game.Spawn;
 using DreamscapeEngine.Networking.Messaging;
 
 using BattleHavoc.Game.Entities.Units;
@@ -26,9 +24,7 @@ using BattleHavoc.Game.Entities.Projectiles;
 using BattleHavoc.Game.Entities.Objects.Platforms;
 
 
-using BattleHavoc.Game.Module.Maps;
 using BattleHavoc.Game.Module.Menu;
-using BattleHavoc.Game.Module.Screens.Intro;
 using BattleHavoc.Networking;
 
 #region BattleHavocModule - Game Module Class
@@ -395,7 +391,7 @@ namespace BattleHavoc
 			FadeOut(null);
 
 			// schedule change
-			PendingSystemStateChangeTask = TaskScheduler.ScheduleTask(0.2f, delegate(float d)
+			PendingSystemStateChangeTask = TaskScheduler.ScheduleTask(0.2f, delegate()
 				{
 					// transistion now
 					EndState(SystemState, state);
@@ -628,6 +624,7 @@ namespace BattleHavoc
 					case (MultiplayerEvents.ShowScoreScreen): ShowScoreScreen(); break;
 					case (MultiplayerEvents.StartBuyRound): StartBuyRound(); break;
 					case (MultiplayerEvents.EnabledQuickCooldown): EnabledQuickCooldown(); break;
+					case (MultiplayerEvents.EndGame): EndGame(); break;
 				}
 			}
 		}
@@ -932,7 +929,7 @@ namespace BattleHavoc
 			StartRoundCountDown.Activate();
 
 			// Server takes over and sends the order to fire
-			if (NetworkManager.IsServer) TaskScheduler.ScheduleTask(3.0f /* PrePlayingDuration */, delegate(float d) { BeginRoundMultiPlayer(); }, false);
+			if (NetworkManager.IsServer) TaskScheduler.ScheduleTask(3.0f /* PrePlayingDuration */, delegate() { BeginRoundMultiPlayer(); }, false);
 		}
 
 		private void BeginRoundMultiPlayer()

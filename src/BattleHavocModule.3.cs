@@ -12,25 +12,15 @@ using DreamscapeEngine.Game;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Networking;
-using DreamscapeEngine.Networking.Sync;
-using DreamscapeEngine.Networking.Security;
 using DreamscapeEngine.Networking.Messaging;
-using DreamscapeEngine.Networking.CustomData;
 using DreamscapeEngine.Physics.Collisions;
-using DreamscapeEngine.Game.SceneModule;
-using DreamscapeEngine.Game.Background;
-using DreamscapeEngine.Game.Solids;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Entities.Management;
-using DreamscapeEngine.Game.Entities.Settings;
-using DreamscapeEngine.Game.Entities.Effects;
 using BattleHavoc.Networking;
 using BattleHavoc.Game.Module.Menu;
-using BattleHavoc.Items;
 using BattleHavoc.Game.Entities.Units;
 using BattleHavoc.Game.Entities.Powerups;
 using BattleHavoc.Game.Entities.Management;
-using BattleHavoc.Properties;
 
 namespace BattleHavoc
 {
@@ -43,7 +33,7 @@ namespace BattleHavoc
                 // Restarts the settle timer that UpdateGameplay uses to decide when
                 // EndRoundMultiPlayer may run.
                 FinalizeTimeElapsed = 0f;
-                SendGameEvent((ushort)MessageTypes.GE_FINALIZE_ROUND);
+                SendGameEvent((ushort)MultiplayerEvents.FinalizeRound);
             }
 
             if (MultiplayerGameType == MultiplayerGameTypeEnum.Deathmatch)
@@ -80,8 +70,8 @@ namespace BattleHavoc
                     {
                         TaskScheduler.ScheduleTask(0.5f, delegate()
                         {
-                            Announce(liveTank.ControllingPlayer.GamerTag + " Victorious", liveTank.PlayerColor, true, true);
-                            liveTank.ControllingPlayer.AwardScore(150);
+                            Announce(liveTank.ControllingPlayer.Name + " Victorious", liveTank.ControllingPlayer.Color.Color, true, true);
+                            liveTank.ControllingPlayer.GiveScore(C_POINTS_FOR_LASTMANSTANDING, false);
                             liveTank.ControllingPlayer.RoundWins++;
                         });
                     }
@@ -91,12 +81,12 @@ namespace BattleHavoc
                         // Was it a flawless victory? (only if at least four tanks started)    
                         if (liveTank.DamageModule.LifePercentage == 1.0f && Tank.ActiveTanks.Count >= 4 && !liveTank.IsResurrected && liveTank.DamageModule.TemporaryDamage == 0)
                         {
-                            liveTank.ControllingPlayer.UnlockAward((ushort)AwardType.AWD_TRIUMPHANTLY_UNSCATHED);
+                            liveTank.ControllingPlayer.UnlockAward((ushort)8);
                         }
                     }
                 }
 
-                SendGameEvent((ushort)MessageTypes.GE_END_ROUND);
+                SendGameEvent((ushort)MultiplayerEvents.EndRound);
                 TaskScheduler.ScheduleTask(3, ShowScoreScreen);
             }
 
@@ -113,7 +103,7 @@ namespace BattleHavoc
 
             if (NetworkManager.IsServer)
             {
-                SendGameEvent((ushort)MessageTypes.GE_SHOW_SCORE);
+                SendGameEvent((ushort)MultiplayerEvents.ShowScoreScreen);
 
                 // Has the game ended?
                 if (CurrentRound == MaxRounds)
@@ -129,7 +119,7 @@ namespace BattleHavoc
                 return;
 
             if (NetworkManager.IsServer)
-                SendGameEvent((ushort)MessageTypes.GE_BUY_ROUND);
+                SendGameEvent((ushort)MultiplayerEvents.StartBuyRound);
 
             MultiplayerState = MultiPlayerStateEnum.BuyRound;
             BuyScreen.Reset(30f);
@@ -160,9 +150,9 @@ namespace BattleHavoc
             {
                 foreach (Player player in Players)
                     if (player.TotalMoney >= 500)
-                        player.UnlockAward((ushort)AwardType.AWD_MILLIONAIRE);
+                        player.UnlockAward((ushort)11);
 
-                SendGameEvent((ushort)MessageTypes.GE_SHOW_WINNER);
+                SendGameEvent((ushort)MultiplayerEvents.EndGame);
                 TaskScheduler.ScheduleTask(1f, delegate()
                 {
                     // The server waits a second before leaving, so the show-winner event goes out
@@ -321,7 +311,7 @@ namespace BattleHavoc
                                 // no NetworkManager and will crash upon setting.. this way it doesnt..
                                 position.Y = -50f;
 
-                                if (CurrentMapType == MultiplayerMapType.Standard)
+                                if (CurrentMapType == MultiplayerMapType.Landscape)
                                 {
                                     // the range restriction is because I dont wish the powerups
                                     // appearing off-screen.. it is really annoying to hear the pickup
@@ -625,7 +615,7 @@ namespace BattleHavoc
                         // In the last ten seconds the green and blue channels pulse, so the timer
                         // flashes red.
                         byte r = (byte)DreamMath.Pulsate(ParentGame.TotalElapsedGameTime, 5, 0, C_PLATFORM_SCREEN_PADDING_Y);
-                        color = new Color(255, r, r, 255);
+                        color = new Color((byte)255, r, r, (byte)255);
                     }
 
                     SpriteBatch.DrawString(ScreenFont, CurrentRoundTimerString, CurrentRoundTimerStringPosition, color, 0f, CurrentRoundTimerStringOrigin, 1f, SpriteEffects.None, 1f);

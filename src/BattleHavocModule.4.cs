@@ -7,13 +7,9 @@ using DreamscapeEngine.Animation;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Objects;
 using DreamscapeEngine.Game.Objects.Devices;
-using DreamscapeEngine.Game.Objects.Effects;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Entities.Management;
 using DreamscapeEngine.Game.Damage;
-using DreamscapeEngine.Game.Weapons;
-using DreamscapeEngine.Game.Levels;
-using DreamscapeEngine.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -22,10 +18,8 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 using BattleHavoc.Game.Entities;
-using BattleHavoc.Game.Entities.Buildings;
 using BattleHavoc.Game.Entities.Projectiles;
 using BattleHavoc.Game.Entities.Units;
-using BattleHavoc.Game.Entities.Weapons;
 using BattleHavoc.Game.HUD;
 using BattleHavoc.Game.Module.Menu;
 using BattleHavoc.Game.Module.Singleplayer;
@@ -196,15 +190,20 @@ namespace BattleHavoc
 
             IsMissionLoading = true;
             
-            // Unloads on the calling thread before the worker starts. The worker only posts the
-            // load announcement; the stage itself is built when the session handler processes it.
+            // Unloads on the calling thread before the worker starts; the worker loads the
+            // chosen stage's level, as LoadTutorial does.
             UnloadCurrentStage();
 
             ThreadStart ts_mission_loader = delegate
             {
                 Thread.CurrentThread.SetProcessorAffinity(4);
 
-                NetworkManager.ActiveSession.Handler.AddObject(0, GameAnnouncement.SinglePlayer(stage), NetworkPriority.Maximum, null, true);
+                SingleplayerStage = stage;
+                ActiveMission = ParentGame.ResourceManager.Load<DreamscapeEngine.Game.Level.Mission>(ResourcePool.GameLevel, SingleplayerStageCache[stage].MissionFile);
+                ActiveMission.Load(this);
+                IsMissionLoaded = true;
+                IsMissionLoading = false;
+                RefreshStage();
             };
 
             t_mission_loader = new Thread(ts_mission_loader);
@@ -595,7 +594,7 @@ namespace BattleHavoc
         {
             // The first call creates the instance. Later calls stop it if it is still playing and
             // then restart the same instance, so the sound never overlaps.
-            if (SignSwapSoundEffectInstance == null) SignSwapSoundEffectInstance = SignSwapSoundEffect.Play();
+            if (SignSwapSoundEffectInstance == null) SignSwapSoundEffectInstance = SignSwapSoundEffect.Play(1.0f);
             else
             {
                 if (SignSwapSoundEffectInstance.State != SoundState.Stopped) SignSwapSoundEffectInstance.Stop();

@@ -1,13 +1,9 @@
 using System;
-using BattleHavoc.Game.Missions;
 using DreamscapeEngine;
-using DreamscapeEngine.Diagnostics;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Effects;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Physics;
-using DreamscapeEngine.Game.Scripting;
 using DreamscapeEngine.Networking.Messaging;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -21,7 +17,6 @@ using DreamscapeEngine.Animation;
 using PhysicsEntity = DreamscapeEngine.Game.Entities.PhysicsEntity;
 using GamerServices = Microsoft.Xna.Framework.GamerServices;
 using BattleHavoc.Game.Entities.Units;
-using Utilities = DreamscapeEngine.Utilities;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace BattleHavoc

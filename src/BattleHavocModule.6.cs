@@ -8,23 +8,11 @@ using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Entities.Management;
 using DreamscapeEngine.Game.Level;
 using DreamscapeEngine.Networking;
-using DreamscapeEngine.Storage;
-using DreamscapeEngine.Shared;
-using DreamscapeEngine.Shared.Types;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Animation;
-using DreamscapeEngine.Interface;
-using DreamscapeEngine.Interface.ScreenElements;
-using DreamscapeEngine.Interface.ScreenElements.Prefab;
-using DreamscapeEngine.Interface.Menus;
 using DreamscapeEngine.Physics;
-using DreamscapeEngine.Physics.Collision;
-using DreamscapeEngine.Physics.Collision.Geometry;
 using DreamscapeEngine.Game.Damage;
 using DreamscapeEngine.Game.Objects;
-using DreamscapeEngine.Game.Entities.Management.Synchro;
-using DreamscapeEngine.Game.Entities.Reactions;
-using DreamscapeEngine.Events;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -34,17 +22,10 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using BattleHavoc.Game;
 using BattleHavoc.Game.HUD;
-using BattleHavoc.Game.Tasks;
-using BattleHavoc.Game.Sound;
-using BattleHavoc.Game.Screens;
 using BattleHavoc.Game.Effects;
 using BattleHavoc.Game.Objects;
 using BattleHavoc.Game.Objects.Devices.Types;
-using BattleHavoc.Game.Objects.Weapons.Effects;
 using BattleHavoc.Game.Entities.Units;
-using BattleHavoc.Game.Entities.Platforms;
-using BattleHavoc.Game.Profiles;
-using BattleHavoc.Game.MissionModifiers.AI;
 
 namespace BattleHavoc
 {
@@ -71,6 +52,7 @@ namespace BattleHavoc
             None,
             Intro,
             Menu,
+            SaveLoad,
             Lobby,
             MultiPlayer,
             Tutorial,
@@ -161,13 +143,13 @@ namespace BattleHavoc
                         // The first value is the local gamer count: up to four local players when
                         // the mission allows at most four, else one. For example, MaxPlayers 6 on
                         // a four-player mission gives 4, and on an eight-player mission gives 1.
-                        NetworkManager.CreatePlayerMatchGame(CurrentGameInformation.MissionInfo.MaxPlayers <= 4 ? (int)Math.Min(CurrentGameInformation.MaxPlayers, 4) : 1, CurrentGameInformation.MaxPlayers);
+                        NetworkManager.CreatePlayerMatchGame(CurrentGameInformation.MissionInfo.MaxPlayers <= 4 ? Math.Min((int)CurrentGameInformation.MaxPlayers, 4) : 1, CurrentGameInformation.MaxPlayers);
                         break;
                     case NetworkSessionType.SystemLink:
-                        NetworkManager.CreateSystemLinkGame(CurrentGameInformation.MissionInfo.MaxPlayers <= 4 ? (int)Math.Min(CurrentGameInformation.MaxPlayers, 4) : 1, CurrentGameInformation.MaxPlayers);
+                        NetworkManager.CreateSystemLinkGame(CurrentGameInformation.MissionInfo.MaxPlayers <= 4 ? Math.Min((int)CurrentGameInformation.MaxPlayers, 4) : 1, CurrentGameInformation.MaxPlayers);
                         break;
                     default:
-                        NetworkManager.CreateSinglePlayerGame(CurrentGameInformation.MissionInfo.MaxPlayers <= 4 ? (int)Math.Min(CurrentGameInformation.MaxPlayers, 4) : 1, CurrentGameInformation.MaxPlayers);
+                        NetworkManager.CreateSinglePlayerGame(CurrentGameInformation.MissionInfo.MaxPlayers <= 4 ? Math.Min((int)CurrentGameInformation.MaxPlayers, 4) : 1, CurrentGameInformation.MaxPlayers);
                         break;
                 }
 

@@ -317,9 +317,9 @@ namespace BattleHavoc
                         new Vector2(TutorialInstructionLocation.X, -15),
                         0.4f,
                         null,
-                        Animator.Curve_BounceIn);
+                        Curve_BounceIn);
                 },
-                Animator.Curve_BounceOut);
+                Curve_BounceOut);
         }
 
         public void OnAdvanceTutorial()

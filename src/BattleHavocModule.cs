@@ -14,11 +14,8 @@ using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Level;
 using DreamscapeEngine.Game.Objects;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Units;
 
 using DreamscapeEngine.Physics;
-using DreamscapeEngine.Physics.Geometry;
-using DreamscapeEngine.Physics.Collision;
 
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Drawing.Sprites;
@@ -27,40 +24,27 @@ using DreamscapeEngine.Animation;
 
 using BattleHavoc.Game.Entities.Management;
 using BattleHavoc.Game.Objects.Devices.Management;
-using BattleHavoc.Game.AI.Strategy;
-using BattleHavoc.Game.AI.Difficulty;
 
 using BattleHavoc.Networking;
 using DreamscapeEngine.Networking;
 using DreamscapeEngine.Networking.Messaging;
-using DreamscapeEngine.Game.Events;
 
 using DE = DreamscapeEngine;
 
 using BattleHavoc.Game.Module.Singleplayer;
 
 using BattleHavoc.Game.Effects;
-using DreamscapeEngine.Particles;
-using DreamscapeEngine.Game.Matches;
-using DreamscapeEngine.Game.Matches.Statistics;
-using DreamscapeEngine.Game.Matches.Profiles.GameTypes;
 using BattleHavoc.Game.Entities.Projectiles;
-using BattleHavoc.Game.Entities.Accessories;
 using BattleHavoc.Game.Entities.Units;
 using DreamscapeEngine.Game.Entities.Objects;
 
 using BattleHavoc.Game.Module.Menu;
-using BattleHavoc.Game.Objects.Controls;
-using DreamscapeEngine.Game.Algorithms;
-using DreamscapeEngine.Physics.Controllers;
 
 using DreamscapeEngine.Game.Damage;
 
-using BattleHavoc.Game.Entities.Weapons;
 using BattleHavoc.Game.HUD;
 using BattleHavoc.Game;
 using DreamscapeEngine.Effects;
-using DreamscapeEngine.Game.Level.Progression;
 
 namespace BattleHavoc
 {

@@ -5,15 +5,12 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 using DreamscapeEngine;
-using DreamscapeEngine.Game.SceneModule;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Game.Background;
 using DreamscapeEngine.Networking.Messaging;
-using DreamscapeEngine.Content.Processors;
 
 namespace BattleHavoc
 {
-    using Module.Menu;
+    using Game.Module.Menu;
 
     partial class BattleHavocModule : GameModule, IAnimatable
     {

@@ -8,7 +8,6 @@ using DreamscapeEngine;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Networking.Sync;
 
 using BattleHavoc.Game.Entities.Units;
 using DreamscapeEngine.Networking;

@@ -203,7 +203,7 @@ namespace BattleHavoc
 
         private static NM_ShareFastestTimes FastestTimesMessage = new NM_ShareFastestTimes();
 
-        internal static void ShareFastestTimes(BattleHavoc.Game.Module.BattleHavocModule modul, NetworkGamer gamer)
+        internal static void ShareFastestTimes(BattleHavocModule modul, NetworkGamer gamer)
         {
             if (modul.NetworkManager.ActiveSession == null)
                 return;

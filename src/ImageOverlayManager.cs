@@ -12,7 +12,6 @@ using Microsoft.Xna.Framework.Storage;
 using DreamscapeEngine;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Network;
 using DreamscapeEngine.Drawing;
 
 using BattleHavoc.Game.Entities;

@@ -11,4 +11,14 @@ namespace BattleHavoc {
         Landscape,
         Platform
     }
+
+    /// <summary>
+    /// Session property slots the host writes: mission ID, round count, round duration, game type.
+    /// </summary>
+    public enum MultiplayerKeys : int {
+        MissionID,
+        RoundCount,
+        RoundDuration,
+        GameType
+    }
 }

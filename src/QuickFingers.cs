@@ -10,15 +10,10 @@ using Microsoft.Xna.Framework.Net;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Spatial;
 using DreamscapeEngine.Physics;
-using DreamscapeEngine.Game.Entities.Scripts;
-using DreamscapeEngine.Physics.Collision;
 using DreamscapeEngine.Networking;
-using DreamscapeEngine.Networking.Sync;
 
 using BattleHavoc.Game.Entities.Units;
-using BattleHavoc.Game.Entities.Crates;
 using BattleHavoc.Game.Entities.Projectiles;
 
 namespace BattleHavoc

@@ -249,7 +249,7 @@ namespace BattleHavoc.Game
         /// </summary>
         private void PlaySignSound()
         {
-            if (SignSwapSoundEffectInstance == null) SignSwapSoundEffectInstance = SignSwapSoundEffect.Play();
+            if (SignSwapSoundEffectInstance == null) SignSwapSoundEffectInstance = SignSwapSoundEffect.Play(1.0f);
             else if (SignSwapSoundEffectInstance.State != SoundState.Playing) SignSwapSoundEffectInstance.Resume();
         }
     }

@@ -1,4 +1,3 @@
-using DreamscapeEngine.Network;
 
 namespace BattleHavoc.Networking {
     public enum BattleHavocNetworkMessages : int {

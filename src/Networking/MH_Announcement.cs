@@ -2,7 +2,6 @@
 
 using DreamscapeEngine.Networking;
 using DreamscapeEngine.Networking.Messaging;
-using DreamscapeEngine.Networking.States;
 using DreamscapeEngine.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework.Net;
 using DreamscapeEngine;
-using DreamscapeEngine.Framework;
 using DreamscapeEngine.Networking.Messaging;
 using BattleHavoc.Game.Entities;
 using BattleHavoc.Game.Entities.Units;
@@ -15,7 +14,7 @@ namespace BattleHavoc.Networking {
 
         // Constructors
         public MH_RespawnTank(BattleHavocModule pg)
-            : base((ushort)MessageID.RespawnTank) {
+            : base((ushort)BattleHavocNetworkMessages.RespawnTank) {
                 ParentModule = pg;
         }
 

@@ -33,7 +33,7 @@ namespace BattleHavoc.Networking
         /// <summary>
         /// Creates an instance of this EMP action message.
         /// </summary>
-        public NM_EMPAction() : base(NetEvents.GameProceduresEMPAction) { }
+        public NM_EMPAction() : base((ushort)BattleHavocNetworkMessages.EMPAction) { }
 
         /// <summary>
         /// Reads the data in the network message from the reader.

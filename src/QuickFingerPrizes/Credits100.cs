@@ -5,12 +5,8 @@ using Microsoft.Xna.Framework.Graphics;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Objects.Power;
-using BattleHavoc.Game.Objects.Stores;
 using BattleHavoc.Game.Objects.Devices.Types;
 using BattleHavoc.Game.Objects.Devices;
-using BattleHavoc.Game.Objects.Weapons.Guns;
-using BattleHavoc.PowerUps;
 
 namespace BattleHavoc.QuickFingerPrizes
 {

@@ -1,5 +1,4 @@
 using BattleHavoc.Game.Entities.Units;
-using BattleHavoc.Game.Gameplay;
 using Microsoft.Xna.Framework.Input;
 using DreamscapeEngine.Game;
 

@@ -13,15 +13,12 @@ using BattleHavoc.Game;
 using BattleHavoc.Game.Entities;
 using BattleHavoc.Game.Objects;
 using BattleHavoc.Game.Objects.Devices;
-using BattleHavoc.MenuSystem;
 
 using DreamscapeEngine;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Particles;
-using DreamscapeEngine.Game.Tiles;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Effects;
 using DreamscapeEngine.Physics;

@@ -10,7 +10,6 @@ using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Effects;
 using DreamscapeEngine.Drawing.Sprites;
-using DreamscapeEngine.Audio;
 using DreamscapeEngine.Game;
 
 #endregion

@@ -1,7 +1,6 @@
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Effects;
 using DreamscapeEngine;
-using DreamscapeEngine.Sync;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;

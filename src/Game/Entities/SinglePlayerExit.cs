@@ -10,7 +10,6 @@ using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Network;
 using DreamscapeEngine.Physics.Collisions;
 using DreamscapeEngine.Physics.Factories;
 using DreamscapeEngine.Game.Entities.Objects;
@@ -46,7 +45,7 @@ namespace BattleHavoc.Game.Entities
         private void PlayCheckpointSound()
         {
             if (this.CheckpointSoundEffectInstance == null)
-                this.CheckpointSoundEffectInstance = this.CheckpointSoundEffect.Play();
+                this.CheckpointSoundEffectInstance = this.CheckpointSoundEffect.Play(1.0f);
             else
             {
                 if (this.CheckpointSoundEffectInstance.State != SoundState.Stopped)

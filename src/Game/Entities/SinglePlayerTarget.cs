@@ -77,7 +77,7 @@ namespace BattleHavoc.Game.Entities
             // The first play creates the instance; later plays stop any sound still running and
             // start it again from that instance.
             if (TargetDestroyedSoundEffectInstance == null)
-                TargetDestroyedSoundEffectInstance = TargetDestroyedSoundEffect.Play();
+                TargetDestroyedSoundEffectInstance = TargetDestroyedSoundEffect.Play(1.0f);
             else
             {
                 if (!(TargetDestroyedSoundEffectInstance.State == SoundState.Stopped))

@@ -86,7 +86,7 @@ namespace BattleHavoc.Game.Entities
         private void PlayCheckpointSound()
         {
             if (this.CheckpointSoundEffectInstance == null)
-                this.CheckpointSoundEffectInstance = this.CheckpointSoundEffect.Play();
+                this.CheckpointSoundEffectInstance = this.CheckpointSoundEffect.Play(1.0f);
             else
             {
                 if (this.CheckpointSoundEffectInstance.State != SoundState.Stopped)

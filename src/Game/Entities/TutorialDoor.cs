@@ -3,10 +3,7 @@ using System;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Graphics;
-using DreamscapeEngine.Geometry;
 using DreamscapeEngine.Animation;
-using DreamscapeEngine.Utilities;
 
 using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;

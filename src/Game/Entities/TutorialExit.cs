@@ -4,10 +4,7 @@ using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Entities.Objects.Emitters;
-using DreamscapeEngine.Graphics;
-using DreamscapeEngine.Geometry;
 using DreamscapeEngine.Animation;
-using DreamscapeEngine.Utilities;
 
 using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;
@@ -60,7 +57,7 @@ namespace BattleHavoc.Game.Entities
         {
             // The first play creates the instance; later calls stop it and restart it, so the
             // sound never overlaps itself.
-            if (CheckpointSoundEffectInstance == null) { CheckpointSoundEffectInstance = CheckpointSoundEffect.Play(); return; }
+            if (CheckpointSoundEffectInstance == null) { CheckpointSoundEffectInstance = CheckpointSoundEffect.Play(1.0f); return; }
             if (CheckpointSoundEffectInstance.State != SoundState.Stopped) { CheckpointSoundEffectInstance.Stop(); }
             CheckpointSoundEffectInstance.Resume();
         }

@@ -1,5 +1,4 @@
 using DreamscapeEngine;
-using DreamscapeEngine.Sync;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Drawing.Sprites;
@@ -52,7 +51,7 @@ namespace BattleHavoc.Game.Entities
             // one each time.
             if (TargetDestroyedSoundEffectInstance == null)
             {
-                TargetDestroyedSoundEffectInstance = TargetDestroyedSoundEffect.Play();
+                TargetDestroyedSoundEffectInstance = TargetDestroyedSoundEffect.Play(1.0f);
                 return;
             }
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using DreamscapeEngine.Game.Objects;
 using DreamscapeEngine.Game.Objects.Devices;
-using DreamscapeEngine.Data;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 

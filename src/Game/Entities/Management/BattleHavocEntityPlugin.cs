@@ -1,26 +1,19 @@
 using BattleHavoc.Game;
-using BattleHavoc.Game.Entities.Collectibles;
 using BattleHavoc.Game.Entities.Management;
 using BattleHavoc.Game.Entities.Objects;
 using BattleHavoc.Game.Entities.Objects.Platforms;
 using BattleHavoc.Game.Entities.Powerups;
 using BattleHavoc.Game.Entities.Projectiles;
 using BattleHavoc.Game.Entities.Units;
-using BattleHavoc.Game.Objects.Collectibles;
-using BattleHavoc.Game.Entities.Tutorial;
-using BattleHavoc.Game.Entities.SinglePlayer;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using DreamscapeEngine;
-using DreamscapeEngine.Configuration;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Entities.Management;
-using DreamscapeEngine.Game.Objects.Collectibles;
-using DreamscapeEngine.Geometry;
 
 namespace BattleHavoc.Game.Entities.Management
 {

@@ -2,8 +2,6 @@ using BattleHavoc.Game.Entities.Units;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Network.Client;
-using DreamscapeEngine.Network.Common.Messages.Game.Entities;
 using DreamscapeEngine.Drawing.Sprites;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -6,10 +6,8 @@ using DreamscapeEngine;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Interfaces;
 using DreamscapeEngine.Game.Entities.Objects;
 using DreamscapeEngine.Physics.Factories;
-using DreamscapeEngine.Physics.Particles;
 
 namespace BattleHavoc.Game.Entities.Powerups {
     /// <summary>

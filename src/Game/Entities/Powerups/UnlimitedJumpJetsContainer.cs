@@ -5,10 +5,7 @@ using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities.Objects;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Objects;
-using DreamscapeEngine.Graphics;
-using DreamscapeEngine.Geometry;
 using DreamscapeEngine.Animation;
-using DreamscapeEngine.Utilities;
 
 using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Supplements;
 using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;
 using DreamscapeEngine.Physics.Factories;
@@ -27,6 +26,7 @@ namespace BattleHavoc.Game.Entities.Projectiles
     /// </summary>
     internal class AntiAirProjectile : HavocProjectile
     {
+        private enum HavocProjectileNetworkMessages : byte { AntiAirDisableTank = 1, AntiAirRemove = 2 }
         private const float C_MAX_DISTANCE = 500;
         private const float C_DISABLE_DURATION = 5.0f;
 
@@ -137,7 +137,7 @@ namespace BattleHavoc.Game.Entities.Projectiles
             // Disable the enemy tank if we hit it.
             if (IsNetworkMaster)
             {
-                if (eGeom.Body.SourceEntity != null && eGeom.Body.SourceEntity.Type == (int)EntityType.Tank)
+                if (eGeom.Body.SourceEntity != null && eGeom.Body.SourceEntity is Tank)
                 {
                     DisableTank(eGeom.Body.SourceEntity as Tank);
                 }

@@ -5,16 +5,12 @@ using DreamscapeEngine.Physics.Collisions;
 using DreamscapeEngine.Physics.Factories;
 using Microsoft.Xna.Framework;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Game.Entities.Addons;
 using DreamscapeEngine.Game.Entities;
 using Microsoft.Xna.Framework.Graphics;
 using DreamscapeEngine.Animation;
 using Microsoft.Xna.Framework.Audio;
-using DreamscapeEngine.Game.Mechanics.Money;
 using DreamscapeEngine.Game.Damage;
-using BattleHavoc.Game.Entities.Players;
 using DreamscapeEngine.Networking;
-using DreamscapeEngine.PlayerData;
 
 namespace BattleHavoc.Game.Entities.Projectiles
 {

@@ -2,7 +2,6 @@ using System;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Particles;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Physics.Factories;
 using Microsoft.Xna.Framework;

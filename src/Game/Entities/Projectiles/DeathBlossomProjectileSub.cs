@@ -6,13 +6,11 @@ using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Factories;
 using DreamscapeEngine.Game.Objects;
 
 
 using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;
-using DreamscapeEngine.ContentManagement;
 using DreamscapeEngine.Physics.Factories;
 
 
@@ -55,9 +53,8 @@ namespace BattleHavoc.Game.Entities.Projectiles
             // Body and geometry share the 8 radius so the drawn sub-shell and its collision match.
             CollisionBody = BodyFactory.Instance.CreateCircleBody(8f, 1f);
             CollisionBody.SourceEntity = this;
-            // LowTopSensor is the geometry type given to these sub-shells; sensor geometry does
-            // not count as blocking the cannon muzzle.
-            CollisionGeometry = GeomFactory.Instance.CreateCircleGeom(CollisionBody, 8f, (byte)BattleHavocGeometryTypes.LowTopSensor);
+            // The circle is outlined with 12 edges, as the grenade's of the same radius.
+            CollisionGeometry = GeomFactory.Instance.CreateCircleGeom(CollisionBody, 8f, 12);
             CollisionGeometry.CollisionEnabled = true;
             // Collision group 5 is shared by these sub-shells.
             CollisionGeometry.CollisionGroup = 5;

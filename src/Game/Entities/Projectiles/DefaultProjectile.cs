@@ -4,7 +4,6 @@ using DreamscapeEngine;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Physics.Collision;
 using DreamscapeEngine.Physics.Factories;
 
 namespace BattleHavoc.Game.Entities.Projectiles {

@@ -18,11 +18,8 @@ using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;
 using DreamscapeEngine.Physics.Factories;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Particles;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing.Sprites;
-using DreamscapeEngine.Game.Sounds;
-using DreamscapeEngine.Networking.States;
 using DreamscapeEngine.Networking;
 #endregion
 

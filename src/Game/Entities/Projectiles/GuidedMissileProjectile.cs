@@ -13,12 +13,9 @@ using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Physics;
-using DreamscapeEngine.Physics.CollisionPrimitives;
 using DreamscapeEngine.Physics.Dynamics;
 using DreamscapeEngine.Physics.Factories;
-using DreamscapeEngine.Physics.Utilities;
 using BattleHavoc.Game.Entities.Units;
-using BattleHavoc.Physics;
 
 namespace BattleHavoc.Game.Entities.Projectiles
 {

@@ -13,14 +13,10 @@ using DreamscapeEngine;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Units;
 using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;
-using DreamscapeEngine.Physics.CollisionPrimitives;
 using DreamscapeEngine.Physics.Dynamics;
 using DreamscapeEngine.Physics.Factories;
-using DreamscapeEngine.Physics.Utilities;
-using BattleHavoc.Physics;
 
 namespace BattleHavoc.Game.Entities.Projectiles
 {
@@ -41,7 +37,7 @@ namespace BattleHavoc.Game.Entities.Projectiles
 
         public override bool OnEntityCollision(Geom eGeom, ContactList cList)
         {
-            if (eGeom.Body.SourceEntity != null && eGeom.Body.SourceEntity.Type == (ushort)EntityType.Tank && ((Tank)eGeom.Body.SourceEntity).IsShieldActive)
+            if (eGeom.Body.SourceEntity != null && eGeom.Body.SourceEntity is Tank && ((Tank)eGeom.Body.SourceEntity).IsShieldActive)
             {
                 // Returning true here bypasses base damage and explosion handling for shielded
                 // tanks.

@@ -7,19 +7,15 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
 using BattleHavoc;
-using BattleHavoc.Physics;
 using DreamscapeEngine;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Units;
 using DreamscapeEngine.Physics;
 using DreamscapeEngine.Physics.Collisions;
-using DreamscapeEngine.Physics.CollisionPrimitives;
 using DreamscapeEngine.Physics.Dynamics;
 using DreamscapeEngine.Physics.Factories;
-using DreamscapeEngine.Physics.Utilities;
 
 namespace BattleHavoc.Game.Entities.Projectiles
 {
@@ -106,7 +102,7 @@ namespace BattleHavoc.Game.Entities.Projectiles
             {
                 Vector2 eject = DreamMath.Rotate(C_BASE_EJECTION, rotation); 
 
-                Projectile newProj = (Projectile)ParentModule.EntityFactory.Request((ushort)EntityType.HavocSprinklerSmall, ControllingPlayer, 0, true, true);
+                Projectile newProj = (Projectile)ParentModule.EntityFactory.Request(61, ControllingPlayer, 0, true, true);
                 
                 // Children start at the previous position, where the bomb was before the contact
                 // step.
@@ -127,7 +123,7 @@ namespace BattleHavoc.Game.Entities.Projectiles
         {
             // Returning false on tanks means the bomb passes through tanks and deploys only on
             // other entities or the world.
-            if (eGeom.Body.SourceEntity != null && eGeom.Body.SourceEntity is Tank)
+            if (eGeom.Body.SourceEntity != null && eGeom.Body.SourceEntity is Units.Tank)
             {
                 return false;
             }

@@ -209,7 +209,7 @@ namespace BattleHavoc.Game.Entities.Projectiles
             });
 
             // Reuses one sound instance per projectile across pooled uses.
-            if (LaserSoundEffectInstance == null) LaserSoundEffectInstance = LaserSoundEffect.Play();
+            if (LaserSoundEffectInstance == null) LaserSoundEffectInstance = LaserSoundEffect.Play(1.0f);
             else LaserSoundEffectInstance.Resume();
         }
     }

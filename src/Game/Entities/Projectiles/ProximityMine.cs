@@ -10,7 +10,6 @@ using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Damage;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Networking;
 using DreamscapeEngine.Networking;
 using DreamscapeEngine.Physics.Collisions;
 using DreamscapeEngine.Physics.Factories;
@@ -287,7 +286,7 @@ namespace BattleHavoc.Game.Entities.Projectiles
                 Entity entity = g1.Body.SourceEntity == this ? g2.Body.SourceEntity : g1.Body.SourceEntity;
 
                 // Check if the mine collided with a player of a different faction
-                if (entity.Type == EntityType.Player && !entity.IsDestroyed &&
+                if (entity is Units.Tank && !entity.IsDestroyed &&
                     entity.ControllingPlayer != ControllingPlayer)
                 {
                     Detonate(Position);

@@ -228,7 +228,7 @@ namespace BattleHavoc.Game.Entities.Units
         /// </summary>
         private void PlayResurrectionSound()
         {
-            if (ResurrectionSoundEffectInstance == null) ResurrectionSoundEffectInstance = ResurrectionSoundEffect.Play();
+            if (ResurrectionSoundEffectInstance == null) ResurrectionSoundEffectInstance = ResurrectionSoundEffect.Play(1.0f);
             else if (ResurrectionSoundEffectInstance.State != SoundState.Playing) ResurrectionSoundEffectInstance.Resume();
         }
 
@@ -372,7 +372,7 @@ namespace BattleHavoc.Game.Entities.Units
             // Trigger span tilts the thrust by up to 0.4 rad either side of straight up.
             // -1.5707964 is -pi/2, which points up in screen coordinates.
             float f = (input.Triggers.TriggerSpanValue * 0.4F) - 1.5707964F;
-            DreamMath.RoationToVector(ref t, f);
+            t = DreamMath.RotationToVector(f);
 
             t.Normalize();
 
@@ -794,7 +794,7 @@ namespace BattleHavoc.Game.Entities.Units
         }
 
         /// <summary>
-        /// Assumes every device in the bottom inventory is a TankDevice. An anti-missile device
+        /// Assumes every device in the bottom inventory is a TankDevice. The sniper rifle
         /// switches the aim display to a laser sight; every other device uses the power arrow.
         /// </summary>
         private void Tank_OnDeviceChanged(Device newDevice)
@@ -802,7 +802,7 @@ namespace BattleHavoc.Game.Entities.Units
             ActiveWeaponIcon = ((TankDevice)newDevice).DeviceIconName;
             TankSyncFlags |= TankNetSyncFlagsEnum.SyncActiveDeviceIcon;
 
-            if (newDevice.Type == Device.DeviceTypeEnum.AntiMissile) Cannon.TargettingMode = TankCannon.TargetModeEnum.LaserSight;
+            if (newDevice is Game.Objects.Devices.Types.SniperWeapon) Cannon.TargettingMode = TankCannon.TargetModeEnum.LaserSight;
             else Cannon.TargettingMode = TankCannon.TargetModeEnum.PowerArrow;
         }
 

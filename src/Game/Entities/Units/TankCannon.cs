@@ -14,11 +14,9 @@ using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Objects;
 using DreamscapeEngine.Networking;
-using DreamscapeEngine.Physics.BodyParticles;
 using DreamscapeEngine.Physics.Collisions;
 using DreamscapeEngine.Drawing.Sprites;
 using DreamscapeEngine.Animation;
-using DreamscapeEngine.ContentManagement;
 
 
 namespace BattleHavoc.Game.Entities.Units

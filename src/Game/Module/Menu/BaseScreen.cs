@@ -4,7 +4,6 @@ using DreamscapeEngine.Game;
 using DreamscapeEngine.Drawing;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using DreamscapeEngine.Data;
 using DreamscapeEngine;
 
 namespace BattleHavoc.Game.Module.Menu

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using DreamscapeEngine;
-using DreamscapeEngine.Input;
 using DreamscapeEngine.Drawing;
+using DreamscapeEngine.Game;
 using DreamscapeEngine.Menu;
 using BattleHavoc.Game;
 using Microsoft.Xna.Framework;
@@ -202,8 +202,6 @@ namespace BattleHavoc.Game.Module.Menu
 
                 // if this session we're looking at lacks enough properties to begin with we will not show it at all!
                 if (sessions[s].SessionProperties[(int)MultiplayerKeys.MissionID] == null
-                    || sessions[s].SessionProperties[(int)MultiplayerKeys.MapType] == null
-                    || sessions[s].SessionProperties[(int)MultiplayerKeys.AllowJumpJets] == null
                     || sessions[s].SessionProperties[(int)MultiplayerKeys.GameType] == null) continue;
 
                 // Stays null when the session's mission ID matches no entry in the level list; the

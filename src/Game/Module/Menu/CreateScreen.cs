@@ -13,9 +13,7 @@ using Microsoft.Xna.Framework.Net;
 
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Input;
 using DreamscapeEngine.Menu;
-using DreamscapeEngine.Interface;
 
 #endregion
 

@@ -1,6 +1,5 @@
 using DreamscapeEngine.Menu;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Drawing.Interface;
 
 namespace BattleHavoc.Game.Module.Menu
 {

@@ -1,11 +1,8 @@
 using DreamscapeEngine.Menu;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Menu.Item;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
-using DreamscapeEngine.Game.Mechanics.Mission;
 using DreamscapeEngine.Networking;
-using DreamscapeEngine.Drawing.Interface;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 

@@ -1,5 +1,3 @@
-using BattleHavocApp;
-using BattleHavoc.ModuleDrivers.ModuleRacer.Menu.ScreenSets;
 using DreamscapeEngine.Menu;
 using DreamscapeEngine.Game;
 

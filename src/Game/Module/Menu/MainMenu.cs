@@ -8,7 +8,6 @@ using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Entities.Objects.Emitters;
 using DreamscapeEngine.Menu;
 using DreamscapeEngine.Physics.Factories;
-using DreamscapeEngine.Menu.Events;
 
 namespace BattleHavoc.Game.Module.Menu
 {

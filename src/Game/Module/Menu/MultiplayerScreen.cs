@@ -3,10 +3,7 @@ using DreamscapeEngine.Menu;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Drawing.Sprites;
 using Microsoft.Xna.Framework;
-using DreamscapeEngine.Drawing.Interface;
-using DreamscapeEngine.Menu.Item;
 using Microsoft.Xna.Framework.Net;
-using DreamscapeEngine.PlayerData;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 

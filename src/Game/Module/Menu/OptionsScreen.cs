@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Menu;
-using DreamscapeEngine.Menu.Item;
 
 namespace BattleHavoc.Game.Module.Menu
 {

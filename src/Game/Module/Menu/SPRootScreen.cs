@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 
 using DreamscapeEngine.Menu;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Storage;
 
 #endregion
 

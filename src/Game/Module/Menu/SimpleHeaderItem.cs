@@ -1,4 +1,3 @@
-using DreamscapeEngine.Menu.Item;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 
@@ -8,7 +7,7 @@ namespace BattleHavoc.Game.Module.Menu
     /// Non-selectable header text with a drop shadow and an underline 240 by 2 units centred under
     /// it.
     /// </summary>
-    class SimpleHeaderItem : DreamscapeEngine.Menu.Item.Item
+    class SimpleHeaderItem : DreamscapeEngine.Menu.Item
     {
         protected string Text;
         protected SpriteFont Font;

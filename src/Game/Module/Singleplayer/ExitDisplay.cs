@@ -14,13 +14,10 @@ using BattleHavoc.Game;
 using BattleHavoc.Game.Entities;
 using BattleHavoc.Game.Objects;
 using BattleHavoc.Game.Objects.Devices;
-using BattleHavoc.MenuSystem;
 
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Particles;
-using DreamscapeEngine.Game.Tiles;
 using DreamscapeEngine.Drawing;
 #endregion
 

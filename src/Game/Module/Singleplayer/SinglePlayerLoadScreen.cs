@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using DreamscapeEngine;
-using DreamscapeEngine.ContentManagement;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Game;
 
@@ -105,7 +104,7 @@ namespace BattleHavoc.Game.Module.Singleplayer
 
 
             // Alpha pulses between 100 and 255 so the prompt blinks without fully vanishing.
-            Color c = new Color(255, 255, 255, (byte)DreamMath.Pulsate(ParentModule.ParentGame.TotalElapsedGameTime, 5f, 100f, 255f));
+            Color c = new Color(255, 255, 255, (int)DreamMath.Pulsate(ParentModule.ParentGame.TotalElapsedGameTime, 5f, 100f, 255f));
             
 
             if (!ParentModule.IsGamePaused)

@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework;
 
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Display.Screens;
-using DreamscapeEngine.Game.Misc;
 
 using BattleHavoc.Game.Entities.Units;
 

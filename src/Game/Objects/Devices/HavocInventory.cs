@@ -1,12 +1,10 @@
 using Microsoft.Xna.Framework.Audio;
 using DreamscapeEngine;
-using DreamscapeEngine.Framework;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Objects.Devices;
 using DreamscapeEngine.Networking;
 using DreamscapeEngine.Networking.Messaging;
 using DreamscapeEngine.Game.Objects.Devices.Management;
-using DreamscapeEngine.Physics.Particles;
 using BattleHavoc.Game.Entities.Units;
 using BattleHavoc.Game.Entities.Projectiles;
 

@@ -11,7 +11,7 @@ namespace BattleHavoc.Game.Entities.Objects.Platforms
     /// <summary>
     /// Destructable medium platform.
     /// </summary>
-    class PlatformMedium : Objects.DestructableRigidDecoration
+    class PlatformMedium : DreamscapeEngine.Game.Entities.Objects.DestructableRigidDecoration
     {
         /// <summary>
         /// Creates an instance of this platform.

@@ -5,17 +5,8 @@ using Microsoft.Xna.Framework.Net;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.AI;
-using DreamscapeEngine.Game.Entities.Modifiers;
-using DreamscapeEngine.Game.Entities.Particles;
-using DreamscapeEngine.Game.Entities.Physics;
-using DreamscapeEngine.Game.Entities.Scripts;
-using DreamscapeEngine.Game.Entities.Scripts.Event;
-using DreamscapeEngine.Game.Entities.Sensors;
-using DreamscapeEngine.Game.Entities.Sockets;
 using DreamscapeEngine.Game.Objects;
 using DreamscapeEngine.Game.Objects.Devices;
-using DreamscapeEngine.Game.Spatial;
 
 using BattleHavoc.Game.Entities.Projectiles;
 using BattleHavoc.Game.Entities.Units;
@@ -41,8 +32,8 @@ namespace BattleHavoc.Game.Objects.Devices.Types
         public override bool UseDevice(float elapsed, PlayerInput input)
         {
             DefaultProjectile p = ParentModule.EntityFactory.Request(50, ControllingPlayer, 0, true, true) as DefaultProjectile;
-            p.Launch((Entity)this.Tank, (Vector3)this.Tank.Cannon.GetMuzzlePoint((float)p.CollisionGeometry.AABB.Height),
-                (Vector3)(this.Tank.LinearVelocity + (float)this.Tank.Cannon.Power * this.Tank.Cannon.MuzzleDirection));
+            p.Launch((Entity)this.Tank, this.Tank.Cannon.GetMuzzlePoint((float)p.CollisionGeometry.AABB.Height),
+                (this.Tank.LinearVelocity + (float)this.Tank.Cannon.Power * this.Tank.Cannon.MuzzleDirection));
             this.Tank.ShowMuzzleFlash();
             return true;
         }

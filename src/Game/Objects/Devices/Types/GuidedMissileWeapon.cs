@@ -6,12 +6,10 @@ using DreamscapeEngine.Drawing.Sprites;
 
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Factories;
 using DreamscapeEngine.Game.Objects;
 using DreamscapeEngine.Game.Objects.Devices;
 
 using DreamscapeEngine.Physics;
-using DreamscapeEngine.Physics.Objects;
 
 
 using BattleHavoc.Game.Entities.Projectiles;

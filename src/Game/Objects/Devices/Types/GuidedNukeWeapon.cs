@@ -8,22 +8,15 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
 using BattleHavoc;
 using BattleHavoc.Game.Entities.Projectiles;
-using BattleHavoc.Physics;
 using DreamscapeEngine;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
-using DreamscapeEngine.Game.Entities.Units;
 using DreamscapeEngine.Game.Objects;
 using DreamscapeEngine.Game.Objects.Devices;
-using DreamscapeEngine.Game.Objects.Services;
-using DreamscapeEngine.Game.Objects.Weapons;
-using DreamscapeEngine.Game.Objects.Weapons.Guns;
 using DreamscapeEngine.Physics;
-using DreamscapeEngine.Physics.CollisionPrimitives;
 using DreamscapeEngine.Physics.Dynamics;
 using DreamscapeEngine.Physics.Factories;
-using DreamscapeEngine.Physics.Utilities;
 
 namespace BattleHavoc.Game.Objects.Devices.Types
 {
@@ -54,7 +47,7 @@ namespace BattleHavoc.Game.Objects.Devices.Types
         {
             // The request is cast straight to GuidedNukeProjectile, so the factory entry for this
             // type must produce that class or the cast throws.
-            GuidedNukeProjectile gnp = (GuidedNukeProjectile)ParentModule.EntityFactory.Request((ushort)EntityType.GuidedNukeProjectile, base.ControllingPlayer,0,true,true);
+            GuidedNukeProjectile gnp = (GuidedNukeProjectile)ParentModule.EntityFactory.Request(58, base.ControllingPlayer,0,true,true);
 
             // The muzzle point is offset by the projectile's own collision height so it spawns
             // clear of the cannon; launch speed is 600 along the barrel.

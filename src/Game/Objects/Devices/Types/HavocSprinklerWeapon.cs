@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Geometry;
-using DreamscapeEngine.Configuration;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Entities.Management;
 using DreamscapeEngine.Game.Objects.Devices;

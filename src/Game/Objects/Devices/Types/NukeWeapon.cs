@@ -1,7 +1,7 @@
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;
 using DreamscapeEngine.Game.Objects;
-using DreamscapeEngine.Game.Objects.Particles.Entities;
+using DreamscapeEngine.Game.Objects.Devices;
 
 using BattleHavoc.Game.Entities.Units;
 

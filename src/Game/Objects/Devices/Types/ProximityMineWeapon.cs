@@ -1,7 +1,6 @@
 using System;
 using BattleHavoc.Game;
 using BattleHavoc.Game.Entities.Units;
-using BattleHavoc.Game.Entities.Effects;
 using DreamscapeEngine;
 using DreamscapeEngine.Game;
 using DreamscapeEngine.Game.Entities;

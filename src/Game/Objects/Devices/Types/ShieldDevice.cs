@@ -2,20 +2,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using DreamscapeEngine.Game;
-using DreamscapeEngine.Game.Misc;
-using DreamscapeEngine.Game.Animation;
-using DreamscapeEngine.Game.Animation.Animations;
 using DreamscapeEngine.Game.Objects;
-using DreamscapeEngine.Game.Objects.Cameras;
-using DreamscapeEngine.Game.Objects.Physics;
-using DreamscapeEngine.Game.Devices;
-using DreamscapeEngine.Game.Objects.Physics.Components;
-using DreamscapeEngine.Game.Objects.Physics.Types.Devices;
-using DreamscapeEngine.Game.Objects.Physics.Types.Weapons;
-using DreamscapeEngine.Game.Objects.Physics.Types.Pickups;
-using DreamscapeEngine.Game.Objects.Physics.Types.Projectiles;
 using DreamscapeEngine.Game.Objects.Devices;
-using DreamscapeEngine.Game.Objects.Devices.Properties;
 using DreamscapeEngine.Game.Objects.Devices.Management;
 using DreamscapeEngine.Game.Entities;
 

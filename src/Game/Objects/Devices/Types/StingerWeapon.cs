@@ -81,7 +81,7 @@ namespace BattleHavoc.Game.Objects.Devices.Types
 
         private void FireStinger(float offset)
         {
-            StingerProjectile proj = ParentModule.EntityFactory.Request((ushort)RestrictedEntityType.ProjectileStinger,
+            StingerProjectile proj = ParentModule.EntityFactory.Request(62,
                 ControllingPlayer, 0, true, true) as StingerProjectile;
             // The muzzle point is offset by the projectile's height. The tank's velocity is added
             // so the shots inherit its motion.
