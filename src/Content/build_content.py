@@ -1,6 +1,7 @@
 #!/usr/bin/env python3
 """Writes the game's data assets as .xnb files (MonoGame's content format) from the readable sources
-beside them:  *.curve.json -> Curve,  *.txt -> string[] (one entry a line).
+beside them:  *.curve.json -> Curve,  *.txt -> string[] (one entry a line),
+*.levels.json -> MultiplayerMissionInformation[],  *.stages.json -> SingleplayerStageInformation[].
 Run from anywhere:  python3 src/Content/build_content.py"""
 import json, os, struct, sys
 
@@ -38,7 +39,29 @@ def string_array(src):
     return xnb(["Microsoft.Xna.Framework.Content.ArrayReader`1[[System.String, mscorlib]]",
                 "Microsoft.Xna.Framework.Content.StringReader"], body)
 
-BUILDERS = [(".curve.json", curve), (".txt", string_array)]
+def record_array(element, reader, fields):
+    """An array of the game's own records, each written field by field in its reader's order."""
+    def build(src):
+        items = json.load(open(src, encoding="utf-8"))
+        body = varint(1) + struct.pack("<I", len(items))
+        for item in items:
+            body += varint(2)
+            for name, kind in fields:
+                v = item[name]
+                body += {"byte": lambda: struct.pack("<B", v), "bool": lambda: struct.pack("<?", v),
+                         "float": lambda: struct.pack("<f", v), "string": lambda: string(v)}[kind]()
+        return xnb(["Microsoft.Xna.Framework.Content.ArrayReader`1[[%s, BattleHavoc]]" % element, reader + ", BattleHavoc"], body)
+    return build
+
+levels = record_array("BattleHavoc.MultiplayerMissionInformation", "BattleHavoc.MultiplayerMissionInformationReader",
+    [("MissionID", "byte"), ("MaxPlayers", "byte"), ("MissionFile", "string"), ("MissionName", "string"),
+     ("MapType", "byte"), ("CanPlayInTrial", "bool")])
+stages = record_array("BattleHavoc.Game.Module.Singleplayer.SingleplayerStageInformation",
+    "BattleHavoc.Game.Module.Singleplayer.SingleplayerStageInformationReader",
+    [("Name", "string"), ("NumberOfTargets", "byte"), ("TimeForGold", "float"), ("TimeForSilver", "float"),
+     ("TimeForBronze", "float"), ("MissionFile", "string"), ("MissionThumb", "string"), ("CanPlayInTrial", "bool")])
+
+BUILDERS = [(".levels.json", levels), (".stages.json", stages), (".curve.json", curve), (".txt", string_array)]
 
 def main():
     for folder, _, names in os.walk(ROOT):

@@ -33,8 +33,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         private static readonly SignedInGamerCollection s_signed_in = new SignedInGamerCollection();
         /// <summary>The local gamers signed in, by pad.</summary>
         public static SignedInGamerCollection SignedInGamers { get { return s_signed_in; } }
-
-        public override string ToString() { return Gamertag; }
     }
 
     /// <summary>A local gamer signed in on a pad; local profiles are never signed in to LIVE.</summary>
@@ -68,7 +66,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public int Count { get { return m_list.Count; } }
         public SignedInGamer this[PlayerIndex index] { get { return m_by_pad[(int)index]; } }
-        public SignedInGamer this[int index] { get { return m_list[index]; } }
 
         internal void Add(SignedInGamer g)
         {

@@ -14,31 +14,15 @@ namespace Microsoft.Xna.Framework.Net
         public PacketWriter() : base(new MemoryStream()) { }
         public int Length { get { return (int)BaseStream.Length; } }
         public int Position { get { return (int)BaseStream.Position; } set { BaseStream.Position = value; } }
-        public void Write(Vector2 value) { Write(value.X); Write(value.Y); }
         public void Write(Vector3 value) { Write(value.X); Write(value.Y); Write(value.Z); }
-        public void Write(Vector4 value) { Write(value.X); Write(value.Y); Write(value.Z); Write(value.W); }
-        internal byte[] Take()
-        {
-            byte[] data = ((MemoryStream)BaseStream).ToArray();
-            BaseStream.SetLength(0);
-            return data;
-        }
+        /// <summary>Sending empties the writer for the next packet.</summary>
+        internal void Clear() { BaseStream.SetLength(0); }
     }
 
     public class PacketReader : BinaryReader
     {
         public PacketReader() : base(new MemoryStream()) { }
-        public int Length { get { return (int)BaseStream.Length; } }
-        public int Position { get { return (int)BaseStream.Position; } set { BaseStream.Position = value; } }
-        public Vector2 ReadVector2() { return new Vector2(ReadSingle(), ReadSingle()); }
         public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
-        public Vector4 ReadVector4() { return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
-        internal void Fill(byte[] data)
-        {
-            BaseStream.SetLength(0);
-            BaseStream.Write(data, 0, data.Length);
-            BaseStream.Position = 0;
-        }
     }
 
     public enum NetworkSessionType { Local, SystemLink, PlayerMatch, Ranked }
@@ -60,7 +44,6 @@ namespace Microsoft.Xna.Framework.Net
         public NetworkSession Session { get; private set; }
         public byte Id { get; private set; }
         public virtual bool IsLocal { get { return false; } }
-        public bool IsHost { get { return Session.Host == this; } }
         public bool IsTalking { get { return false; } }
         public bool HasLeftSession { get; internal set; }
         /// <summary>Only a local gamer may set it.</summary>
@@ -82,10 +65,10 @@ namespace Microsoft.Xna.Framework.Net
         public override bool IsLocal { get { return true; } }
 
         /// <summary>Sends the packet to every remote gamer of the session; all gamers are local here, so it reaches none.</summary>
-        public void SendData(PacketWriter data, SendDataOptions options) { data.Take(); }
+        public void SendData(PacketWriter data, SendDataOptions options) { data.Clear(); }
 
         /// <summary>Sends the packet to one gamer; a local recipient is on this machine already, so it reaches none.</summary>
-        public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient) { data.Take(); }
+        public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient) { data.Clear(); }
     }
 
     public class GamerCollection<T> : ReadOnlyCollection<T> where T : NetworkGamer
@@ -166,7 +149,7 @@ namespace Microsoft.Xna.Framework.Net
         public GamerCollection<LocalNetworkGamer> LocalGamers { get; private set; }
         public NetworkGamer Host { get; private set; }
         public bool IsHost { get { return Host != null && Host.IsLocal; } }
-        public bool IsDisposed { get; private set; }
+        bool IsDisposed { get; set; }
 
         public bool IsEveryoneReady
         {

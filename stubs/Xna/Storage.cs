@@ -10,7 +10,7 @@ namespace Microsoft.Xna.Framework.Storage
         public string Path { get; private set; }
 
         /// <summary>Opens (creating it if needed) the folder of the given name under the data root.</summary>
-        public StorageContainer(string name)
+        internal StorageContainer(string name)
         {
             Path = System.IO.Path.Combine(DataRoot, name);
             Directory.CreateDirectory(Path);
@@ -20,7 +20,7 @@ namespace Microsoft.Xna.Framework.Storage
         /// The data root: the folder named by the BATTLEHAVOC_DATA environment variable, else a folder
         /// named after the game under the user's local data folder.
         /// </summary>
-        public static string DataRoot
+        internal static string DataRoot
         {
             get
             {

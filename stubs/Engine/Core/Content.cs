@@ -38,7 +38,7 @@ namespace DreamscapeEngine
         private readonly string m_root;
         private readonly Dictionary<string, object> m_cache = new Dictionary<string, object>();
         private readonly Dictionary<string, ResourcePool> m_pools = new Dictionary<string, ResourcePool>();
-        private Texture2D m_blank_texture;
+        private Texture2D m_blank_texture, m_glyph_texture;
         private SpriteFont m_blank_font;
         private SoundEffect m_silent_sound;
 
@@ -47,10 +47,17 @@ namespace DreamscapeEngine
             m_content = new ContentManager(services, root);
             m_root = root;
             GraphicsDevice device = ((IGraphicsDeviceService)services.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice;
-            m_blank_texture = new Texture2D(device, 32, 32);
-            Color[] white = new Color[32 * 32];
-            Array.Fill(white, Color.White);
-            m_blank_texture.SetData(white);
+            m_blank_texture = PlainTexture(device, new Color(96, 96, 96));
+            m_glyph_texture = PlainTexture(device, Color.White);
+        }
+
+        private static Texture2D PlainTexture(GraphicsDevice device, Color color)
+        {
+            Texture2D t = new Texture2D(device, 32, 32);
+            Color[] data = new Color[32 * 32];
+            Array.Fill(data, color);
+            t.SetData(data);
+            return t;
         }
 
         public T Load<T>(ResourcePool pool, string path)
@@ -79,7 +86,8 @@ namespace DreamscapeEngine
 
         private object Placeholder(Type t, string path)
         {
-            if (t == typeof(Texture2D)) return m_blank_texture;
+            // A plain grey texture; the game's plain white one is white.
+            if (t == typeof(Texture2D)) return path.EndsWith("white_1px") ? m_glyph_texture : m_blank_texture;
             if (t == typeof(DynamicSpriteSheet)) return new DynamicSpriteSheet(m_blank_texture);
             if (t == typeof(Mission)) return new Mission();
             if (t == typeof(SpriteFont))
@@ -97,13 +105,14 @@ namespace DreamscapeEngine
                         crops.Add(new Rectangle(0, 2, 8, 14));
                         kerning.Add(new Vector3(1, 8, 1));
                     }
-                    m_blank_font = new SpriteFont(m_blank_texture, bounds, crops, chars, 18, 0, kerning, '?');
+                    m_blank_font = new SpriteFont(m_glyph_texture, bounds, crops, chars, 18, 0, kerning, '?');
                 }
                 return m_blank_font;
             }
             if (t == typeof(SoundEffect))
                 return m_silent_sound ?? (m_silent_sound = new SoundEffect(new byte[2205 * 2], 22050, AudioChannels.Mono));
-            if (t == typeof(Song)) return null;
+            // A song with no stream behind it: MediaPlayer plays it as silence.
+            if (t == typeof(Song)) return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Song));
             throw new ContentLoadException("Data asset not found: " + path);
         }
     }

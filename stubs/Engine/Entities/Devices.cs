@@ -52,7 +52,7 @@ namespace DreamscapeEngine.Game.Objects.Devices
         public float UseCooldown { get; set; }
         public bool DisableCooldownMultiplier { get; set; }
         public bool IsLocked { get; set; }
-        public bool IsInUse { get; private set; }
+        internal bool IsInUse { get; private set; }
 
         private float m_cooldown, m_cooldown_length;
 
@@ -60,7 +60,7 @@ namespace DreamscapeEngine.Game.Objects.Devices
 
         /// <summary>Part of the cooldown still to run, 0 when ready.</summary>
         public float CurrentCooldownPercent { get { return m_cooldown > 0.0f && m_cooldown_length > 0.0f ? m_cooldown / m_cooldown_length : 0.0f; } }
-        public bool HasResources { get { return ResourceType == DeviceResourceType.Infinite || ResourceLevel > 0.0f; } }
+        internal bool HasResources { get { return ResourceType == DeviceResourceType.Infinite || ResourceLevel > 0.0f; } }
 
         private void StartCooldown(float seconds) { m_cooldown = m_cooldown_length = seconds; }
         public void ResetCooldown() { m_cooldown = 0.0f; }
@@ -99,7 +99,7 @@ namespace DreamscapeEngine.Game.Objects.Devices
         }
     }
 
-    /// <summary>Devices of one usage, ordered by UsagePriority, with one selected.</summary>
+    /// <summary>Devices of one usage, in the order they were added, with one selected.</summary>
     public class DeviceList
     {
         public List<Device> Devices { get; private set; }
@@ -110,14 +110,7 @@ namespace DreamscapeEngine.Game.Objects.Devices
 
         public Device SelectedDevice { get { return Devices.Count > 0 ? Devices[Math.Min(m_selected, Devices.Count - 1)] : null; } }
 
-        internal void Add(Device d)
-        {
-            Device selected = SelectedDevice;
-            int i = 0;
-            while (i < Devices.Count && Devices[i].UsagePriority <= d.UsagePriority) i++;
-            Devices.Insert(i, d);
-            if (selected != null) m_selected = Devices.IndexOf(selected);
-        }
+        internal void Add(Device d) { Devices.Add(d); }
 
         public void Remove(int index)
         {

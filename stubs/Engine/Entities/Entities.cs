@@ -51,14 +51,12 @@ namespace DreamscapeEngine.Game.Entities
     public class MountPoint
     {
         public Entity ParentEntity { get; private set; }
-        public Vector2 Offset;
+        private readonly Vector2 Offset;
         public float BaseRotation;
         public bool LockOffsetToParentRotation = true;
         public bool LockRotationToParent = true;
 
         public MountPoint(Entity parent, Vector2 offset) { ParentEntity = parent; Offset = offset; }
-
-        public float WorldRotation { get { return LockRotationToParent ? BaseRotation + ParentEntity.Rotation : BaseRotation; } }
 
         public Vector2 WorldPosition
         {
@@ -96,7 +94,7 @@ namespace DreamscapeEngine.Game.Entities
         public bool IsTemporary { get; set; }
         public bool IgnoreUpdate { get; set; }
         public bool LockPositionToSimulation { get; set; }
-        public bool IsDisposed { get; private set; }
+        internal bool IsDisposed { get; private set; }
         public uint ReferenceID { get; set; }
 
         private bool m_initialized;
@@ -144,7 +142,7 @@ namespace DreamscapeEngine.Game.Entities
             OrientationObject.PreviousPosition = position;
         }
 
-        public void SetRotation(float rotation)
+        protected void SetRotation(float rotation)
         {
             if (CollisionBody != null) CollisionBody.Rotation = rotation;
             OrientationObject.Rotation = rotation;
@@ -165,7 +163,7 @@ namespace DreamscapeEngine.Game.Entities
         }
 
         /// <summary>Routes the collision callback of the entity's geometry to OnCollision.</summary>
-        protected void HookCollision()
+        internal void HookCollision()
         {
             if (CollisionGeometry != null) CollisionGeometry.OnCollision = HandleCollision;
         }

@@ -64,7 +64,7 @@ namespace DreamscapeEngine.Game.Entities
         private float ShockwaveStrength, ShockwaveDuration;
         private ushort ShockwaveRadius;
 
-        public SimpleProjectile(GameModule gm, Player p, ushort type) : base(gm, p, type) { Damage = 10; }
+        public SimpleProjectile(GameModule gm, Player p, ushort type) : base(gm, p, type) { Damage = 25; }
 
         protected void LoadExplosionSoundEffect(string path) { ExplosionSound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Game, path); }
         protected void LoadLaunchSoundEffect(string path) { LaunchSound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Game, path); }
@@ -133,7 +133,7 @@ namespace DreamscapeEngine.Game.Entities
         protected override bool OnCollision(Geom g1, Geom g2, ContactList cList)
         {
             Geom other = g1.Body == CollisionBody ? g2 : g1;
-            if (other.Body.SourceEntity == this) return false;
+            if (other.IsSensor) return false;
             if (other.Body.SourceEntity != null) return OnEntityCollision(other, cList);
             return OnWorldCollision(other, cList);
         }

@@ -9,7 +9,7 @@ using DreamscapeEngine.Game;
 namespace DreamscapeEngine.Menu
 {
     /// <summary>How a screen set changes screens; changes are instant here, so every effect looks the same.</summary>
-    public enum TransitionEffectEnum { NoEffect, None = NoEffect, Fade, Slide }
+    public enum TransitionEffectEnum { NoEffect, None = NoEffect }
 
     /// <summary>A menu entry: drawn by the screen, chosen with A.</summary>
     public class Item
@@ -38,8 +38,8 @@ namespace DreamscapeEngine.Menu
 
         private readonly Screen m_screen;
         internal bool Loaded;
-        public int SelectedIndex { get; private set; } = -1;
-        public Item SelectedItem { get { return SelectedIndex >= 0 && SelectedIndex < Count ? this[SelectedIndex] : null; } }
+        internal int SelectedIndex { get; private set; } = -1;
+        internal Item SelectedItem { get { return SelectedIndex >= 0 && SelectedIndex < Count ? this[SelectedIndex] : null; } }
 
         public ItemList(Screen screen) { m_screen = screen; }
 
@@ -51,7 +51,7 @@ namespace DreamscapeEngine.Menu
         }
 
         /// <summary>Selects the item at the index (or nothing for -1) and reports it.</summary>
-        public void Select(int index)
+        internal void Select(int index)
         {
             if (SelectedItem != null) SelectedItem.IsSelected = false;
             SelectedIndex = index;
@@ -166,6 +166,8 @@ namespace DreamscapeEngine.Menu
         public TransitionEffectEnum TransitionEffect = TransitionEffectEnum.NoEffect;
         private readonly List<Screen> m_screens = new List<Screen>();
         private SoundEffect m_back_sound;
+        /// <summary>Set by ChangeScreen until the next Update: a screen shown this frame takes input from the next.</summary>
+        private bool m_changed;
 
         public ScreenSet(GameModule module)
         {
@@ -176,7 +178,7 @@ namespace DreamscapeEngine.Menu
 
         public abstract void SetupScreens();
 
-        public Screen ActiveScreen { get { return ActiveScreens.Count > 0 ? ActiveScreens[ActiveScreens.Count - 1] : null; } }
+        internal Screen ActiveScreen { get { return ActiveScreens.Count > 0 ? ActiveScreens[ActiveScreens.Count - 1] : null; } }
 
         /// <summary>Adds a screen: it initializes and loads its resources at once.</summary>
         public void AddScreen(Screen screen)
@@ -200,22 +202,24 @@ namespace DreamscapeEngine.Menu
             if (remember && current != target) target.PreviousScreen = current;
             ActiveScreens.Clear();
             ActiveScreens.Add(target);
+            m_changed = true;
             if (reset) target.Reset();
             target.Activate();
         }
 
         public void LoadBackSound(string path) { m_back_sound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Menu, path); }
-        public void PlayBackSound() { if (m_back_sound != null) m_back_sound.Play(); }
+        internal void PlayBackSound() { if (m_back_sound != null) m_back_sound.Play(); }
 
         public virtual void Update(float elapsed)
         {
+            m_changed = false;
             foreach (Screen s in ActiveScreens.ToArray()) s.Update(elapsed);
         }
 
         /// <summary>Input goes to the last active screen, not while a message box waits for an answer.</summary>
         public virtual void HandleInput(PlayerInput inputState)
         {
-            if (MessageBox.IsVisible || ActiveScreen == null) return;
+            if (MessageBox.IsVisible || ActiveScreen == null || m_changed) return;
             ActiveScreen.HandleInput(inputState);
         }
 

@@ -50,8 +50,7 @@ namespace DreamscapeEngine.Game
 
         public class TriggerPair
         {
-            public float Left { get; internal set; }
-            public float Right { get; internal set; }
+            internal float Left, Right;
             /// <summary>Right trigger minus left trigger, from -1 to 1.</summary>
             public float TriggerSpanValue { get { return Right - Left; } }
         }
@@ -62,7 +61,8 @@ namespace DreamscapeEngine.Game
             public Keys[] A, B, X, Y, Start, L, R, Up, Down, Left, Right, LeftTrigger, RightTrigger, RightStickClick;
         }
 
-        // Pad One: W/A/S/D d-pad, Space or Enter = A, Escape = B, R = X, F = Y, Tab = Start,
+        // The direction keys push the left stick all the way (every caller that reads the d-pad also reads
+        // the stick). Pad One: W/A/S/D left stick, Space or Enter = A, Escape = B, R = X, F = Y, Tab = Start,
         // Z/C = shoulders, Q/E = left/right trigger, V = right stick click.
         private static readonly KeySet KeysOne = new KeySet
         {
@@ -72,7 +72,7 @@ namespace DreamscapeEngine.Game
             LeftTrigger = new[] { Keys.Q }, RightTrigger = new[] { Keys.E }, RightStickClick = new[] { Keys.V },
         };
 
-        // Pad Two: arrow d-pad, Right Ctrl or NumPad0 = A, Right Shift or NumPad1 = B, '/' or NumPad2 = X,
+        // Pad Two: arrow keys left stick, Right Ctrl or NumPad0 = A, Right Shift or NumPad1 = B, '/' or NumPad2 = X,
         // '.' or NumPad3 = Y, Backspace or NumPad5 = Start, Insert or NumPad7 / PageUp or NumPad9 =
         // shoulders, Delete or NumPad4 / PageDown or NumPad6 = left/right trigger, End or NumPad8 = right stick click.
         private static readonly KeySet KeysTwo = new KeySet
@@ -92,19 +92,19 @@ namespace DreamscapeEngine.Game
             new PlayerInput(PlayerIndex.Three), new PlayerInput(PlayerIndex.Four),
         };
 
-        public PlayerIndex PlayerIndex { get; private set; }
+        private readonly PlayerIndex m_index;
         public readonly Button ButtonA = new Button(), ButtonB = new Button(), ButtonX = new Button(), ButtonY = new Button();
         public readonly Button ButtonStart = new Button(), ButtonL = new Button(), ButtonR = new Button();
         public readonly DirectionalPad DPad = new DirectionalPad();
         public readonly Stick StickLeft = new Stick(), StickRight = new Stick();
         public readonly TriggerPair Triggers = new TriggerPair();
         /// <summary>True while a pad, or the keyboard set standing in for it, is there.</summary>
-        public bool IsConnected { get; private set; }
+        internal bool IsConnected { get; private set; }
 
-        private PlayerInput(PlayerIndex index) { PlayerIndex = index; }
+        private PlayerInput(PlayerIndex index) { m_index = index; }
 
         /// <summary>The input of a pad.</summary>
-        public static PlayerInput Get(PlayerIndex index) { return s_inputs[(int)index]; }
+        internal static PlayerInput Get(PlayerIndex index) { return s_inputs[(int)index]; }
 
         /// <summary>Reads every pad (and the keyboard); the game loop calls this once a frame.</summary>
         public static void UpdateAll()
@@ -115,8 +115,8 @@ namespace DreamscapeEngine.Game
 
         private void Update(KeyboardState keyboard)
         {
-            GamePadState pad = GamePad.GetState(PlayerIndex);
-            KeySet keys = PlayerIndex == PlayerIndex.One ? KeysOne : PlayerIndex == PlayerIndex.Two ? KeysTwo : null;
+            GamePadState pad = GamePad.GetState(m_index);
+            KeySet keys = m_index == PlayerIndex.One ? KeysOne : m_index == PlayerIndex.Two ? KeysTwo : null;
             if (pad.IsConnected || keys == null)
             {
                 IsConnected = pad.IsConnected;
@@ -147,11 +147,12 @@ namespace DreamscapeEngine.Game
             ButtonStart.Update(down(keys.Start));
             ButtonL.Update(down(keys.L));
             ButtonR.Update(down(keys.R));
-            DPad.Up.Update(down(keys.Up));
-            DPad.Down.Update(down(keys.Down));
-            DPad.Left.Update(down(keys.Left));
-            DPad.Right.Update(down(keys.Right));
-            StickLeft.Update(Vector2.Zero, false);
+            DPad.Up.Update(false);
+            DPad.Down.Update(false);
+            DPad.Left.Update(false);
+            DPad.Right.Update(false);
+            Vector2 stick = new Vector2((down(keys.Right) ? 1 : 0) - (down(keys.Left) ? 1 : 0), (down(keys.Up) ? 1 : 0) - (down(keys.Down) ? 1 : 0));
+            StickLeft.Update(stick, false);
             StickRight.Update(Vector2.Zero, down(keys.RightStickClick));
             Triggers.Left = down(keys.LeftTrigger) ? 1 : 0;
             Triggers.Right = down(keys.RightTrigger) ? 1 : 0;

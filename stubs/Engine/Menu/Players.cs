@@ -16,7 +16,7 @@ namespace DreamscapeEngine.Game
     /// <summary>An award a player can unlock once.</summary>
     public class Award
     {
-        public ushort ID { get; private set; }
+        internal ushort ID { get; private set; }
         public string Title { get; private set; }
         public string Description { get; private set; }
         public bool Unlocked { get; internal set; }
@@ -74,20 +74,19 @@ namespace DreamscapeEngine.Game
         private const string C_AWARDS_FILE = "awards.dat";
         private const string C_SETTINGS_FILE = "settings.dat";
 
-        public GameModule ParentModule { get; private set; }
+        private readonly GameModule ParentModule;
         public PlayerIndex LocalPlayerIndex { get; private set; }
         public PlayerInput Input { get { return PlayerInput.Get(LocalPlayerIndex); } }
         public RumbleManager RumbleManager { get; private set; }
         public PlayerColor Color = PlayerColors[0];
         /// <summary>The player's gamer in the network session, set by the session.</summary>
         public NetworkGamer NetGamer { get; set; }
-        public bool IsLocal { get; set; } = true;
+        public bool IsLocal { get { return NetGamer == null || NetGamer.IsLocal; } }
         public bool HasPendingSyncRequests { get; internal set; }
 
         public int TotalMoney { get; private set; }
         public int TotalScore { get; private set; }
         public int RoundScore { get; private set; }
-        public int TotalKills { get; private set; }
         public int RoundKills { get; private set; }
         /// <summary>Rounds this player won as the last tank standing.</summary>
         public int RoundWins;
@@ -145,8 +144,8 @@ namespace DreamscapeEngine.Game
         public void ConsumeMoney(int amount, bool sync) { TotalMoney = Math.Max(0, TotalMoney - amount); }
         public void GiveScore(int amount, bool sync) { RoundScore += amount; TotalScore += amount; }
         public void ConsumeScore(int amount, bool sync) { RoundScore -= amount; TotalScore -= amount; }
-        public void GiveKill(bool sync) { RoundKills++; TotalKills++; }
-        public void ConsumeKill(bool sync) { RoundKills--; TotalKills--; }
+        public void GiveKill(bool sync) { RoundKills++; }
+        public void ConsumeKill(bool sync) { RoundKills--; }
 
         /// <summary>Clears what counts for one round.</summary>
         public void ResetRoundStates() { RoundScore = 0; RoundKills = 0; }
@@ -157,7 +156,6 @@ namespace DreamscapeEngine.Game
             ResetRoundStates();
             TotalMoney = 0;
             TotalScore = 0;
-            TotalKills = 0;
             IsLeader = false;
         }
 

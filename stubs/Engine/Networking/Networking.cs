@@ -52,29 +52,31 @@ namespace DreamscapeEngine.Networking
         }
     }
 
-    /// <summary>Local sync objects (sent each frame they require it) and shadows (fed by other machines), by shadow id.</summary>
+    /// <summary>Local sync objects (sent each frame they require it) and shadows (fed by other machines), by shadow id.
+    /// Missions register theirs from their loader thread, so the lists are locked.</summary>
     public class ShadowManager
     {
         readonly List<INetworkShadowSyncObject> localObjects = new List<INetworkShadowSyncObject>();
         readonly Dictionary<ushort, INetworkShadowSyncObject> shadows = new Dictionary<ushort, INetworkShadowSyncObject>();
 
-        public void RegisterLocalSyncObject(INetworkShadowSyncObject obj) { if (!localObjects.Contains(obj)) localObjects.Add(obj); }
-        public void UnRegisterLocalSyncObject(INetworkShadowSyncObject obj) { localObjects.Remove(obj); }
-        public void RegisterShadow(INetworkShadowSyncObject obj) { shadows[obj.NetworkShadowID] = obj; }
+        public void RegisterLocalSyncObject(INetworkShadowSyncObject obj) { lock (localObjects) if (!localObjects.Contains(obj)) localObjects.Add(obj); }
+        public void UnRegisterLocalSyncObject(INetworkShadowSyncObject obj) { lock (localObjects) localObjects.Remove(obj); }
+        public void RegisterShadow(INetworkShadowSyncObject obj) { lock (shadows) shadows[obj.NetworkShadowID] = obj; }
 
         public void UnRegisterShadow(INetworkShadowSyncObject obj)
         {
             INetworkShadowSyncObject registered;
-            if (shadows.TryGetValue(obj.NetworkShadowID, out registered) && registered == obj) shadows.Remove(obj.NetworkShadowID);
+            lock (shadows)
+                if (shadows.TryGetValue(obj.NetworkShadowID, out registered) && registered == obj) shadows.Remove(obj.NetworkShadowID);
         }
 
         public void Clean()
         {
-            localObjects.Clear();
-            shadows.Clear();
+            lock (localObjects) localObjects.Clear();
+            lock (shadows) shadows.Clear();
         }
 
-        internal List<INetworkShadowSyncObject> LocalObjects { get { return localObjects; } }
+        internal INetworkShadowSyncObject[] LocalObjects { get { lock (localObjects) return localObjects.ToArray(); } }
     }
 
     /// <summary>Requests for entities made by clients to the host; this machine makes none while it hosts.</summary>
@@ -216,7 +218,7 @@ namespace DreamscapeEngine.Networking
                         && module.Players.GetPlayer(g.PlayerIndex) != null)
                         session.AddLocalGamer(g);
 
-            foreach (INetworkShadowSyncObject obj in module.ShadowManager.LocalObjects.ToArray())
+            foreach (INetworkShadowSyncObject obj in module.ShadowManager.LocalObjects)
                 if (obj.RequiresNetworkSync)
                 {
                     PacketWriter writer = MessageManager.BeginShadowMessage(obj.NetworkShadowID);
@@ -262,8 +264,7 @@ namespace DreamscapeEngine.Networking.Messaging
 
         PacketWriter Begin(PacketKind kind, ushort id)
         {
-            writer.Position = 0;
-            writer.BaseStream.SetLength(0);
+            writer.Clear();
             writer.Write((byte)kind);
             writer.Write(id);
             return writer;

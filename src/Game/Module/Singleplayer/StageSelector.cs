@@ -373,13 +373,13 @@ namespace BattleHavoc.Game.Module.Singleplayer
                         // Stage loading runs inside the fade callback, so the stage swap happens
                         // after the screen has faded, and the selector is deactivated only once
                         // the stage is loaded.
-                        ParentModule.FadeIn(delegate()
+                        ParentModule.FadeOut(delegate()
                         {
                             // Need this otherwise when the level starts in 'simulation' mode, button A takes us straight back out again!!!
                             DreamscapeEngine.Game.GameModule.MasterPlayerInput.ButtonA.VoidLastPress();
                             ParentModule.LoadStage(SelectedStage);
                             DeActivate();
-                            ParentModule.FadeOut(null);
+                            ParentModule.FadeIn(null);
                         });
                     }
                     else
