@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Writes the game's data assets as .xnb files (MonoGame's content format) from the readable sources
 beside them:  *.curve.json -> Curve,  *.txt -> string[] (one entry a line),
-*.levels.json -> MultiplayerMissionInformation[],  *.stages.json -> SingleplayerStageInformation[].
+*.levels.json -> MultiplayerMissionInformation[],  *.stages.json -> SingleplayerStageInformation[],
+*.shop.json -> DeviceShop.
 Run from anywhere:  python3 src/Content/build_content.py"""
 import json, os, struct, sys
 
@@ -61,7 +62,14 @@ stages = record_array("BattleHavoc.Game.Module.Singleplayer.SingleplayerStageInf
     [("Name", "string"), ("NumberOfTargets", "byte"), ("TimeForGold", "float"), ("TimeForSilver", "float"),
      ("TimeForBronze", "float"), ("MissionFile", "string"), ("MissionThumb", "string"), ("CanPlayInTrial", "bool")])
 
-BUILDERS = [(".levels.json", levels), (".stages.json", stages), (".curve.json", curve), (".txt", string_array)]
+def shop(src):
+    items = json.load(open(src, encoding="utf-8"))
+    body = varint(1) + struct.pack("<i", len(items))
+    for i in items:
+        body += string(i["Name"]) + string(i["Description"]) + struct.pack("<HHf?", i["Price"], i["DeviceID"], i["Amount"], i["AllowInTrial"]) + string(i["DeviceIcon"])
+    return xnb(["DreamscapeEngine.Game.Objects.Devices.DeviceShopReader, DreamscapeEngine"], body)
+
+BUILDERS = [(".shop.json", shop), (".levels.json", levels), (".stages.json", stages), (".curve.json", curve), (".txt", string_array)]
 
 def main():
     for folder, _, names in os.walk(ROOT):

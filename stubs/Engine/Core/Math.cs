@@ -26,7 +26,7 @@ namespace DreamscapeEngine
 
         public static float Float() { lock (s_random) return (float)s_random.NextDouble(); }
         public static float Float(float min, float max) { return min + Float() * (max - min); }
-        /// <summary>A whole number from min to max, both included.</summary>
-        public static int Integer(int min, int max) { lock (s_random) return s_random.Next(min, max + 1); }
+        /// <summary>A whole number from min up to, not including, max.</summary>
+        public static int Integer(int min, int max) { lock (s_random) return s_random.Next(min, max); }
     }
 }

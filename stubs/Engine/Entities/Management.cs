@@ -133,7 +133,7 @@ namespace DreamscapeEngine.Game.Entities.Management
             Sweep();
         }
 
-        /// <summary>Takes out the entities flagged for removal and puts them in the recycle bin.</summary>
+        /// <summary>Takes out the entities flagged for removal; temporary ones go to the recycle bin for reuse.</summary>
         private void Sweep()
         {
             foreach (Entity e in Snapshot())
@@ -141,7 +141,7 @@ namespace DreamscapeEngine.Game.Entities.Management
                 if (!e.IsFlaggedForRemoval) continue;
                 lock (ActiveEntities) ActiveEntities.Remove(e);
                 if (e.IsImplemented) e.DeImplement();
-                m_module.EntityFactory.Recycle(e);
+                if (e.IsTemporary) m_module.EntityFactory.Recycle(e);
             }
         }
 

@@ -60,7 +60,7 @@ namespace DreamscapeEngine.Game.Entities.Objects
             if (m_textures == null)
             {
                 m_textures = new Texture2D[DestructableTexturePaths.Length];
-                for (int i = 0; i < m_textures.Length; i++) m_textures[i] = ParentModule.Content.Load<Texture2D>(ResourcePool.Level, DestructableTexturePaths[i]);
+                for (int i = 0; i < m_textures.Length; i++) m_textures[i] = ParentModule.Content.Load<Texture2D>(ResourcePool.Global, DestructableTexturePaths[i]);
             }
             int stage = 0;
             if (DamageModule != null) stage = Math.Min(m_textures.Length - 1, (int)((1.0f - DamageModule.LifePercentage) * m_textures.Length));
@@ -72,7 +72,7 @@ namespace DreamscapeEngine.Game.Entities.Objects
         {
             base.OnDestroyed(module, damage_delta, source);
             if (DestroyedSoundEffectPatch != null)
-                ParentModule.SoundManager.PlayPositionalSound(ParentModule.Content.Load<SoundEffect>(ResourcePool.Level, DestroyedSoundEffectPatch), Position, 1.0f, false);
+                ParentModule.SoundManager.PlayPositionalSound(ParentModule.Content.Load<SoundEffect>(ResourcePool.Global, DestroyedSoundEffectPatch), Position, 1.0f, false);
             if (DestroyedParticleEffectPath != null)
                 ParentModule.EffectManager.ParticleManager.CreateParticleEmitter(DestroyedParticleEffectPath, Position, false);
             DeImplementCollision();
@@ -113,12 +113,12 @@ namespace DreamscapeEngine.Game.Entities
 
         protected void InitializeIcon(string path)
         {
-            m_icon = ParentModule.Content.Load<Texture2D>(ResourcePool.Game, path);
+            m_icon = ParentModule.Content.Load<Texture2D>(ResourcePool.Global, path);
             m_icon_origin = new Vector2(m_icon.Width * 0.5f, m_icon.Height * 0.5f);
         }
 
-        protected void LoadCollisionWithWorldSound(string path) { m_world_sound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Game, path); }
-        protected void LoadPowerupGivenSound(string path) { m_given_sound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Game, path); }
+        protected void LoadCollisionWithWorldSound(string path) { m_world_sound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Global, path); }
+        protected void LoadPowerupGivenSound(string path) { m_given_sound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Global, path); }
         protected void UnloadPowerupGivenSound() { m_given_sound = null; }
 
         /// <summary>Gives the powerup to the entity; true when it was taken.</summary>

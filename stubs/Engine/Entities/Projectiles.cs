@@ -66,8 +66,8 @@ namespace DreamscapeEngine.Game.Entities
 
         public SimpleProjectile(GameModule gm, Player p, ushort type) : base(gm, p, type) { Damage = 25; }
 
-        protected void LoadExplosionSoundEffect(string path) { ExplosionSound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Game, path); }
-        protected void LoadLaunchSoundEffect(string path) { LaunchSound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Game, path); }
+        protected void LoadExplosionSoundEffect(string path) { ExplosionSound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Global, path); }
+        protected void LoadLaunchSoundEffect(string path) { LaunchSound = ParentModule.Content.Load<SoundEffect>(ResourcePool.Global, path); }
 
         protected void LoadParticleTrail(string path)
         {
