@@ -82,7 +82,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         private static bool s_trial = true;
         /// <summary>True: the purchase stand-in answers unpaid. Only a test's own call changes it.</summary>
-        public static bool IsTrialMode { get { return s_trial; } set { s_trial = value; } }
+        public static bool IsTrialMode { get { return s_trial; } internal set { s_trial = value; } }
 
         /// <summary>
         /// Signs in one local (not LIVE) gamer for each connected pad (keyboard sets count as pads One

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Xunit;
 
 namespace BattleHavoc.Tests
@@ -8,21 +7,10 @@ namespace BattleHavoc.Tests
         [Fact]
         public void GameStartsThroughTheLogoIntroToTheStartScreen()
         {
-            using (BattleHavocGame game = new BattleHavocGame())
-            {
-                game.RunOneFrame();
-                BattleHavocModule module = (BattleHavocModule)game.ActiveModule;
-                Assert.Equal(BattleHavocModule.BattleHavocSystemStates.Intro, module.SystemState);
-
-                FieldInfo introState = typeof(BattleHavocModule).GetField("IntroState", BindingFlags.NonPublic | BindingFlags.Instance);
-                for (int frame = 0; frame < 12 * 30 && introState.GetValue(module).ToString() != "StartScreen"; frame++)
-                {
-                    module.Update(1.0f / 30.0f);
-                    module.Draw();
-                }
-
-                Assert.Equal("StartScreen", introState.GetValue(module).ToString());
-            }
+            GameDriver game = GameDriver.Shared;
+            Assert.Equal(BattleHavocModule.BattleHavocSystemStates.Intro, game.FirstState);
+            // The logo timeline runs about 7.6 s, then the start screen fades in over 2 s.
+            Assert.InRange(game.IntroSeconds, 9.0f, 10.5f);
         }
     }
 }

@@ -107,9 +107,12 @@ namespace DreamscapeEngine.Game
         internal static PlayerInput Get(PlayerIndex index) { return s_inputs[(int)index]; }
 
         /// <summary>Reads every pad (and the keyboard); the game loop calls this once a frame.</summary>
+        /// <summary>Where the keys are read from (tests hand in their own).</summary>
+        internal static Func<KeyboardState> ReadKeyboard = Keyboard.GetState;
+
         public static void UpdateAll()
         {
-            KeyboardState keyboard = Keyboard.GetState();
+            KeyboardState keyboard = ReadKeyboard();
             foreach (PlayerInput input in s_inputs) input.Update(keyboard);
         }
 

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using DreamscapeEngine.Game;
+using DreamscapeEngine.Menu;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BattleHavoc.Tests
+{
+    /// <summary>
+    /// Runs the real game frame by frame, with keys held as a player would hold them. A process runs one
+    /// game, as a player's does, so every test shares it.
+    /// </summary>
+    internal sealed class GameDriver
+    {
+        private static GameDriver s_shared;
+        public static GameDriver Shared { get { return s_shared ?? (s_shared = new GameDriver()); } }
+
+        public const float Frame = 1.0f / 30.0f;
+        public readonly BattleHavocGame Game;
+        public BattleHavocModule Module { get { return (BattleHavocModule)Game.ActiveModule; } }
+
+        static GameDriver()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "battlehavoc-tests-" + Environment.ProcessId);
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+            Environment.SetEnvironmentVariable("BATTLEHAVOC_DATA", data);
+        }
+
+        /// <summary>What the start showed: the first state, and the seconds the logo intro took to reach the start screen.</summary>
+        public readonly BattleHavocModule.BattleHavocSystemStates FirstState;
+        public readonly float IntroSeconds;
+
+        private GameDriver()
+        {
+            PlayerInput.ReadKeyboard = () => new KeyboardState();
+            Game = new BattleHavocGame();
+            Game.RunOneFrame();
+            FirstState = Module.SystemState;
+            for (; IntroSeconds < 15 && !AtStartScreen(); IntroSeconds += Frame) Step(new Keys[0]);
+        }
+
+        private bool AtStartScreen() { return Field<object>("IntroState").ToString() == "StartScreen" && Module.TextureDrawColor.A == 255; }
+
+        public T Field<T>(string name)
+        {
+            return (T)typeof(BattleHavocModule).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Module);
+        }
+
+        /// <summary>Runs frames with the keys held until the condition holds (loading threads get real time).</summary>
+        public void RunUntil(Func<bool> done, float seconds, params Keys[] held)
+        {
+            for (float t = 0; t < seconds && !done(); t += Frame) Step(held);
+            Assert.True(done(), "the game did not get there");
+        }
+
+        public void Run(float seconds, params Keys[] held)
+        {
+            for (float t = 0; t < seconds; t += Frame) Step(held);
+        }
+
+        private void Step(Keys[] held)
+        {
+            PlayerInput.ReadKeyboard = () => new KeyboardState(held);
+            Module.Step(Frame);
+            Module.Draw();
+            if (Module.IsLoadingActive) Thread.Sleep(5);
+        }
+
+        /// <summary>One press: a frame with the key down, then a frame with it up.</summary>
+        public void Press(Keys key)
+        {
+            Run(Frame, key);
+            Run(Frame);
+        }
+
+        /// <summary>To the main menu's root screen: through the start screen the first time, else back from where the last test left it.</summary>
+        public MainMenuView ToMainMenu()
+        {
+            if (Module.SystemState == BattleHavocModule.BattleHavocSystemStates.Intro)
+            {
+                RunUntil(AtStartScreen, 15);
+                Run(0.2f, Keys.Space);
+            }
+            else if (Module.SystemState != BattleHavocModule.BattleHavocSystemStates.Menu)
+            {
+                RunUntil(() => !Module.IsLoadingActive, 30);
+                Module.GoToState(BattleHavocModule.BattleHavocSystemStates.Menu);
+            }
+            RunUntil(() => Module.SystemState == BattleHavocModule.BattleHavocSystemStates.Menu && !Module.IsLoadingActive
+                && Field<ScreenSet>("MainMenu") != null, 15);
+            while (DreamscapeEngine.MessageBox.IsVisible) Press(Keys.Space);
+            MainMenuView menu = new MainMenuView(this);
+            if (!(menu.Active is BattleHavoc.Game.Module.Menu.RootScreen)) menu.Set.ChangeScreen(typeof(BattleHavoc.Game.Module.Menu.RootScreen), false);
+            Run(0.5f);
+            return menu;
+        }
+    }
+
+    internal class MainMenuView
+    {
+        private readonly GameDriver m_driver;
+        public MainMenuView(GameDriver driver) { m_driver = driver; }
+        public ScreenSet Set { get { return m_driver.Field<ScreenSet>("MainMenu"); } }
+        public Screen Active { get { return Set.ActiveScreens.Last(); } }
+        public Item Selected { get { return Active.Items.FirstOrDefault(i => i.IsSelected); } }
+        public string SelectedText
+        {
+            get { return (string)typeof(BattleHavoc.Game.Module.Menu.SimpleTextItem).GetField("Text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Selected); }
+        }
+    }
+}
