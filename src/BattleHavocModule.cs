@@ -216,7 +216,7 @@ namespace BattleHavoc
             IsFadingToBlack = true;
             // The fade takes 0.25 seconds and animates OverlayColor by name. The name must match
             // an entry in m_animatable_fields.
-            Animator.Animate(this, "OverlayColor", Color.Black, 0.25f, delegate
+            FadingToBlackID = Animator.Animate(this, "OverlayColor", Color.Black, 0.25f, delegate
             {
                 IsFadingToBlack = false;
                 if (finishEvent != null) finishEvent();
@@ -228,6 +228,7 @@ namespace BattleHavoc
             if (IsFadingToScreen || !DrawOverlay)
             {
                 if (finishEvent != null) finishEvent();
+                return;
             }
             
             if (IsFadingToBlack)
@@ -239,7 +240,7 @@ namespace BattleHavoc
             // The fade-in takes 0.25 seconds back to transparent. Its completion also clears
             // DrawOverlay, which stops the overlay being drawn.
             IsFadingToScreen = true;
-            Animator.Animate(this, "OverlayColor", Color.TransparentBlack, 0.25f, delegate
+            FadingToScreenID = Animator.Animate(this, "OverlayColor", Color.TransparentBlack, 0.25f, delegate
             {
                 IsFadingToScreen = false;
                 DrawOverlay = false;
