@@ -578,6 +578,7 @@ namespace BattleHavoc
                 if (Tank.ActiveTanks.Count <= 1 && !TooFewPlayersThrown && (MultiplayerState != MultiPlayerStateEnum.ShowingScore || CurrentRound != MaxRounds))
                 {                    
                     MessageBox.Show(Players[0], "Network game has ended because there were too few players to keep playing.", MessageBoxButtonLayout.Cancel);
+                    TooFewPlayersThrown = true;
                     GoToState(BattleHavocSystemStates.Menu);
                 }
 

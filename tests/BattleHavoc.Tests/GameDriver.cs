@@ -56,7 +56,7 @@ namespace BattleHavoc.Tests
         public void RunUntil(Func<bool> done, float seconds, params Keys[] held)
         {
             for (float t = 0; t < seconds && !done(); t += Frame) Step(held);
-            Assert.True(done(), "the game did not get there");
+            Assert.True(done(), "the game did not get there: " + Module.SystemState + ", loading " + Module.IsLoadingActive);
         }
 
         public void Run(float seconds, params Keys[] held)
@@ -77,6 +77,17 @@ namespace BattleHavoc.Tests
         {
             Run(Frame, key);
             Run(Frame);
+        }
+
+        /// <summary>The text of the message box in front, or null while none shows.</summary>
+        public static string MessageText
+        {
+            get
+            {
+                object front = ((System.Collections.IEnumerable)typeof(DreamscapeEngine.MessageBox)
+                    .GetField("s_queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Cast<object>().FirstOrDefault();
+                return front == null ? null : string.Join(" ", (string[])front.GetType().GetField("Lines").GetValue(front));
+            }
         }
 
         /// <summary>To the main menu's root screen: through the start screen the first time, else back from where the last test left it.</summary>
@@ -102,13 +113,50 @@ namespace BattleHavoc.Tests
         }
     }
 
+    internal static class MatchDriver
+    {
+        /// <summary>Main menu > Multiplayer > Create Match on a Platform map: the lobby with both keyboard pads' tanks loaded.</summary>
+        public static void ToLocalLobby(this GameDriver game, bool deathmatch = false, bool oneMinute = false)
+        {
+            MainMenuView menu = game.ToMainMenu();
+            menu.Choose("Multiplayer");
+            menu.Choose("Create Match");
+            game.Press(Keys.D);
+            // Deathmatch rounds take their shortest duration, one minute.
+            if (deathmatch) { game.Press(Keys.S); game.Press(Keys.D); }
+            else if (oneMinute) { for (int i = 0; i < 4; i++) game.Press(Keys.S); game.Press(Keys.D); }
+            menu.Choose("Create Game");
+            game.RunUntil(() => game.Module.SystemState == BattleHavocModule.BattleHavocSystemStates.Lobby && game.Field<bool>("IsMissionLoaded"), 20);
+        }
+
+        /// <summary>The host's A in the lobby, then the countdown, until the tanks may move.</summary>
+        public static void ToLocalMatch(this GameDriver game, bool deathmatch = false, bool oneMinute = false)
+        {
+            game.ToLocalLobby(deathmatch, oneMinute);
+            game.Run(0.5f);
+            game.Press(Keys.Space);
+            game.RunUntil(() => game.Module.SystemState == BattleHavocModule.BattleHavocSystemStates.MultiPlayer
+                && !BattleHavoc.Game.Entities.Units.Tank.ActiveTanks.Exists(t => t.FreezeMovement), 20);
+        }
+    }
+
+    /// <summary>A screen set of the module (by its field name: MainMenu, GameMenu, SinglePlayerMenu).</summary>
     internal class MainMenuView
     {
         private readonly GameDriver m_driver;
-        public MainMenuView(GameDriver driver) { m_driver = driver; }
-        public ScreenSet Set { get { return m_driver.Field<ScreenSet>("MainMenu"); } }
+        private readonly string m_field;
+        public MainMenuView(GameDriver driver, string field = "MainMenu") { m_driver = driver; m_field = field; }
+        public ScreenSet Set { get { return m_driver.Field<ScreenSet>(m_field); } }
         public Screen Active { get { return Set.ActiveScreens.Last(); } }
         public Item Selected { get { return Active.Items.FirstOrDefault(i => i.IsSelected); } }
+        /// <summary>Down until the item is selected, then A.</summary>
+        public void Choose(string item)
+        {
+            for (int i = 0; i < 10 && SelectedText != item; i++) m_driver.Press(Keys.S);
+            Assert.Equal(item, SelectedText);
+            m_driver.Press(Keys.Space);
+        }
+
         public string SelectedText
         {
             get { return (string)typeof(BattleHavoc.Game.Module.Menu.SimpleTextItem).GetField("Text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Selected); }

@@ -15,13 +15,6 @@ namespace BattleHavoc.Tests
     {
         private readonly GameDriver game = GameDriver.Shared;
 
-        private void Choose(MainMenuView menu, string item)
-        {
-            for (int i = 0; i < 10 && menu.SelectedText != item; i++) game.Press(Keys.S);
-            Assert.Equal(item, menu.SelectedText);
-            game.Press(Keys.Space);
-        }
-
         [Fact]
         public void PressingAAtTheStartScreenSignsInAndOpensTheMainMenu()
         {
@@ -41,7 +34,7 @@ namespace BattleHavoc.Tests
             game.Press(Keys.S);
             Assert.Equal("Singleplayer", menu.SelectedText);
 
-            Choose(menu, "Help & Options");
+            menu.Choose("Help & Options");
             Assert.IsType<OptionsScreen>(menu.Active);
             game.Press(Keys.Escape);
             Assert.IsType<RootScreen>(menu.Active);
@@ -51,7 +44,7 @@ namespace BattleHavoc.Tests
         public void OptionsChangeTheVolumesOfSoundsAndMusicAndShowTheControls()
         {
             MainMenuView menu = game.ToMainMenu();
-            Choose(menu, "Help & Options");
+            menu.Choose("Help & Options");
             float sound = Settings.Game.SoundVolume;
             game.Press(Keys.A);
             Assert.Equal(System.Math.Max(0.0f, sound - 0.1f), Settings.Game.SoundVolume, 3);
@@ -61,7 +54,7 @@ namespace BattleHavoc.Tests
             game.Press(Keys.A);
             Assert.Equal(Settings.Game.MusicVolume, MediaPlayer.Volume, 3);
 
-            Choose(menu, "Controls");
+            menu.Choose("Controls");
             Assert.True(game.Module.ImageOverlayManager.IsOverlayActive);
             game.Run(1);
             game.Press(Keys.Space);
@@ -72,12 +65,12 @@ namespace BattleHavoc.Tests
         public void CreditsRunThroughTheirPairsAndReturn()
         {
             MainMenuView menu = game.ToMainMenu();
-            Choose(menu, "Help & Options");
-            Choose(menu, "Credits");
+            menu.Choose("Help & Options");
+            menu.Choose("Credits");
             Assert.IsType<CreditsScreen>(menu.Active);
             game.RunUntil(() => menu.Active is OptionsScreen, 60);
 
-            Choose(menu, "Credits");
+            menu.Choose("Credits");
             game.Run(1);
             game.Press(Keys.Escape);
             Assert.IsType<OptionsScreen>(menu.Active);
@@ -87,7 +80,7 @@ namespace BattleHavoc.Tests
         public void AnUnlockedAwardIsListedAndLoadedAgainForTheSameGamer()
         {
             MainMenuView menu = game.ToMainMenu();
-            Choose(menu, "Awards");
+            menu.Choose("Awards");
             Assert.IsType<AwardsScreen>(menu.Active);
             Assert.Equal(12, Player.DefaultAwardList.Count);
             Assert.All(game.Module.Players, p => Assert.Equal(12, p.Awards.Count));
@@ -98,7 +91,7 @@ namespace BattleHavoc.Tests
             again.SetPlayerIndex(PlayerIndex.One);
             again.Update(0);
             Assert.True(again.Awards.First(a => a.ID == 10).Unlocked);
-            Assert.False(again.Awards.First(a => a.ID == 1).Unlocked);
+            Assert.Equal(GameModule.MasterPlayer.Awards.Select(a => a.Unlocked), again.Awards.Select(a => a.Unlocked));
         }
 
         [Fact]
@@ -106,7 +99,7 @@ namespace BattleHavoc.Tests
         {
             Assert.True(Guide.IsTrialMode);
             MainMenuView menu = game.ToMainMenu();
-            Choose(menu, "Leave Game");
+            menu.Choose("Leave Game");
             Assert.IsType<PurchaseScreen>(menu.Active);
             game.Press(Keys.R);
             Assert.True(DreamscapeEngine.MessageBox.IsVisible);

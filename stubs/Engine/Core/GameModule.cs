@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using DreamscapeEngine.Animation;
 using DreamscapeEngine.Drawing;
 using DreamscapeEngine.Effects;
-using DreamscapeEngine.Game.Level;
 
 namespace DreamscapeEngine.Game
 {
@@ -21,7 +20,6 @@ namespace DreamscapeEngine.Game
         public SoundManager SoundManager { get; private set; } = new SoundManager();
         public SplitScreenRenderManager RenderManager { get; set; }
         public DreamscapeEngine.Physics.PhysicsSimulator PhysicsSimulator { get; set; }
-        public Mission ActiveMission { get; set; }
         public float TimeScale { get; set; } = 1.0f;
 
         private bool m_paused, m_loading;
@@ -42,7 +40,8 @@ namespace DreamscapeEngine.Game
         public virtual void InitializePhysics() { }
         public virtual void LoadGame() { }
         public virtual void UnloadGame() { }
-        public virtual Vector2 GetWorldSize() { return ActiveMission != null ? ActiveMission.MissionSize : new Vector2(1280, 720); }
+        /// <summary>The size of the loaded level.</summary>
+        public abstract Vector2 GetWorldSize();
 
         /// <summary>One frame: input and the engine's services, then the module's own update.</summary>
         internal void Step(float elapsed)
