@@ -668,7 +668,7 @@ namespace BattleHavoc
 				kill_p.ConsumeKill(false);
 
 				// award
-				if (source != null && source.Type == 56) kill_p.UnlockAward(4);
+				if (source.Type == 56) kill_p.UnlockAward(4);
 				Announce(string.Format("{0} just killed himself!", kill_p.Name), kill_p.Color.Color, true, true);
 			}
 			else if (tank.WasKilledDuringResurrection) // our tank is currently resurrecting, so no actual kill is allowed

@@ -73,13 +73,30 @@ namespace BattleHavoc.Tests
         }
 
         [Fact]
-        public void ATankThatFallsBelowThePlatformsDies()
+        public void ATankThatFallsBelowThePlatformsDiesAndTheLastToHurtItGetsTheKill()
+        {
+            game.ToLocalMatch();
+            Tank tank = TankOf(1), enemy = TankOf(0);
+            int kills = enemy.ControllingPlayer.RoundKills;
+            tank.DamageModule.ApplyDamage(10, enemy);
+            tank.SetPosition(new Vector2(640, 700));
+            game.Run(0.2f);
+            Assert.True(tank.IsDestroyed);
+            Assert.Equal(kills + 1, enemy.ControllingPlayer.RoundKills);
+        }
+
+        [Fact]
+        public void KillingYourselfCostsPointsMoneyAndAKill()
         {
             game.ToLocalMatch();
             Tank tank = TankOf(1);
-            tank.SetPosition(new Microsoft.Xna.Framework.Vector2(640, 700));
-            game.Run(0.2f);
-            Assert.True(tank.IsDestroyed);
+            Player p = tank.ControllingPlayer;
+            p.GiveMoney(100, false);
+            int score = p.TotalScore, money = p.TotalMoney, kills = p.RoundKills;
+            tank.DamageModule.ApplyDamage(10000, tank);
+            Assert.Equal(score - 50, p.TotalScore);
+            Assert.Equal(money - 50, p.TotalMoney);
+            Assert.Equal(kills - 1, p.RoundKills);
         }
 
         [Fact]
@@ -125,6 +142,14 @@ namespace BattleHavoc.Tests
             Entity kit = game.Module.EntityFactory.Request(EntityTypeLibrary.GetType("HealthKit"), null, 0, true, true);
             kit.SetPosition(tank.Position - new Vector2(0, 40));
             game.RunUntil(() => tank.DamageModule.Hitpoints == tank.DamageModule.MaxHitpoints, 5);
+
+            // A destroyed tank's wreck picks up no health.
+            Tank wreck = TankOf(1);
+            wreck.DamageModule.ApplyDamage(10000, null);
+            kit = game.Module.EntityFactory.Request(EntityTypeLibrary.GetType("HealthKit"), null, 0, true, true);
+            kit.SetPosition(wreck.Position - new Vector2(0, 40));
+            game.Run(2);
+            Assert.True(wreck.IsDestroyed);
         }
 
         [Fact]

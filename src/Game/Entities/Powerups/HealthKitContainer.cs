@@ -46,7 +46,7 @@ namespace BattleHavoc.Game.Entities.Powerups {
         }
 
         public override bool GivePowerup(Entity e) {
-            if(e is Units.Tank) {
+            if(e is Units.Tank && !e.IsDestroyed) {
                 // Only the local, non-shadow tank applies the repair; shadow copies of remote
                 // tanks still show the text below.
                 if(!e.IsNetworkShadow) {
