@@ -67,6 +67,8 @@ namespace BattleHavoc.Tests
         private void Step(Keys[] held)
         {
             PlayerInput.ReadKeyboard = () => new KeyboardState(held);
+            // As the game's own frame does: MonoGame's dispatcher frees finished sounds.
+            Microsoft.Xna.Framework.FrameworkDispatcher.Update();
             Module.Step(Frame);
             Module.Draw();
             if (Module.IsLoadingActive) Thread.Sleep(5);

@@ -22,28 +22,28 @@ namespace DreamscapeEngine.Game
 
 namespace DreamscapeEngine
 {
-    /// <summary>Runs delegates after a delay. A task scheduled as not cancellable survives CancelAllTasks(false).</summary>
+    /// <summary>Runs delegates after a delay. A task scheduled as persistent survives CancelAllTasks(false), which a state change calls.</summary>
     public class TaskScheduler
     {
         public delegate void ScheduledTaskDelegate();
 
-        private class ScheduledTask { public uint ID; public float TimeLeft; public ScheduledTaskDelegate Task; public bool Cancellable; }
+        private class ScheduledTask { public uint ID; public float TimeLeft; public ScheduledTaskDelegate Task; public bool Persistent; }
 
         private readonly List<ScheduledTask> m_tasks = new List<ScheduledTask>();
         private uint m_next_id = 1;
 
-        public uint ScheduleTask(float seconds, ScheduledTaskDelegate task) { return ScheduleTask(seconds, task, true); }
+        public uint ScheduleTask(float seconds, ScheduledTaskDelegate task) { return ScheduleTask(seconds, task, false); }
 
-        public uint ScheduleTask(float seconds, ScheduledTaskDelegate task, bool cancellable)
+        public uint ScheduleTask(float seconds, ScheduledTaskDelegate task, bool persistent)
         {
-            ScheduledTask t = new ScheduledTask { ID = m_next_id++, TimeLeft = seconds, Task = task, Cancellable = cancellable };
+            ScheduledTask t = new ScheduledTask { ID = m_next_id++, TimeLeft = seconds, Task = task, Persistent = persistent };
             m_tasks.Add(t);
             return t.ID;
         }
 
         public void CancelTask(uint id) { m_tasks.RemoveAll(t => t.ID == id); }
 
-        public void CancelAllTasks(bool includeNonCancellable) { m_tasks.RemoveAll(t => includeNonCancellable || t.Cancellable); }
+        public void CancelAllTasks(bool includePersistent) { m_tasks.RemoveAll(t => includePersistent || !t.Persistent); }
 
         public void Update(float elapsed)
         {
@@ -74,7 +74,7 @@ namespace DreamscapeEngine.Animation
         public float Duration, Time;
         public Curve Curve;
         public AnimationFinishedDelegate OnFinished;
-        public bool Cancellable;
+        public bool Persistent;
 
         internal void Apply(float amount)
         {
@@ -89,34 +89,37 @@ namespace DreamscapeEngine.Animation
         }
     }
 
-    /// <summary>Drives IAnimatable fields from one value to another over time, optionally along a curve.</summary>
+    /// <summary>
+    /// Drives IAnimatable fields from one value to another over time, optionally along a curve. An
+    /// animation started as persistent survives CancelAllAnimations(false), which a state change calls.
+    /// </summary>
     public class Animator
     {
         private readonly List<AnimationInstance> m_animations = new List<AnimationInstance>();
         private uint m_next_id = 1;
 
-        public uint Animate(IAnimatable target, string field, float from, float to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, new Vector4(from, 0, 0, 0), new Vector4(to, 0, 0, 0), 1, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Vector2 from, Vector2 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, new Vector4(from, 0, 0), new Vector4(to, 0, 0), 2, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Vector3 from, Vector3 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, new Vector4(from, 0), new Vector4(to, 0), 3, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Vector4 from, Vector4 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, from, to, 4, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Color from, Color to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, from.ToVector4(), to.ToVector4(), 4, seconds, finished, curve, cancellable); }
+        public uint Animate(IAnimatable target, string field, float from, float to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, new Vector4(from, 0, 0, 0), new Vector4(to, 0, 0, 0), 1, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Vector2 from, Vector2 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, new Vector4(from, 0, 0), new Vector4(to, 0, 0), 2, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Vector3 from, Vector3 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, new Vector4(from, 0), new Vector4(to, 0), 3, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Vector4 from, Vector4 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, from, to, 4, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Color from, Color to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, from.ToVector4(), to.ToVector4(), 4, seconds, finished, curve, persistent); }
 
         // The forms without a start value begin at the field's current value.
-        public uint Animate(IAnimatable target, string field, float to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, Current(target, field), new Vector4(to, 0, 0, 0), 1, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Vector2 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, Current(target, field), new Vector4(to, 0, 0), 2, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Vector3 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, Current(target, field), new Vector4(to, 0), 3, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Vector4 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, Current(target, field), to, 4, seconds, finished, curve, cancellable); }
-        public uint Animate(IAnimatable target, string field, Color to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool cancellable = true)
-        { return Start(target, field, Current(target, field), to.ToVector4(), 4, seconds, finished, curve, cancellable); }
+        public uint Animate(IAnimatable target, string field, float to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, Current(target, field), new Vector4(to, 0, 0, 0), 1, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Vector2 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, Current(target, field), new Vector4(to, 0, 0), 2, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Vector3 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, Current(target, field), new Vector4(to, 0), 3, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Vector4 to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, Current(target, field), to, 4, seconds, finished, curve, persistent); }
+        public uint Animate(IAnimatable target, string field, Color to, float seconds, AnimationInstance.AnimationFinishedDelegate finished = null, Curve curve = null, bool persistent = false)
+        { return Start(target, field, Current(target, field), to.ToVector4(), 4, seconds, finished, curve, persistent); }
 
         /// <summary>The current value of a public field or property, as a Vector4.</summary>
         private static Vector4 Current(IAnimatable target, string field)
@@ -136,9 +139,9 @@ namespace DreamscapeEngine.Animation
             }
         }
 
-        private uint Start(IAnimatable target, string field, Vector4 from, Vector4 to, int components, float seconds, AnimationInstance.AnimationFinishedDelegate finished, Curve curve, bool cancellable)
+        private uint Start(IAnimatable target, string field, Vector4 from, Vector4 to, int components, float seconds, AnimationInstance.AnimationFinishedDelegate finished, Curve curve, bool persistent)
         {
-            AnimationInstance a = new AnimationInstance { ID = m_next_id++, Target = target, Field = field, From = from, To = to, Components = components, Duration = seconds, Curve = curve, OnFinished = finished, Cancellable = cancellable };
+            AnimationInstance a = new AnimationInstance { ID = m_next_id++, Target = target, Field = field, From = from, To = to, Components = components, Duration = seconds, Curve = curve, OnFinished = finished, Persistent = persistent };
             m_animations.Add(a);
             a.Apply(0);
             return a.ID;
@@ -146,7 +149,7 @@ namespace DreamscapeEngine.Animation
 
         public void CancelAnimation(uint id) { m_animations.RemoveAll(a => a.ID == id); }
         public void CancelAnimationsFor(IAnimatable target) { m_animations.RemoveAll(a => a.Target == target); }
-        public void CancelAllAnimations(bool includeNonCancellable) { m_animations.RemoveAll(a => includeNonCancellable || a.Cancellable); }
+        public void CancelAllAnimations(bool includePersistent) { m_animations.RemoveAll(a => includePersistent || !a.Persistent); }
 
         public void Update(float elapsed)
         {
@@ -230,9 +233,13 @@ namespace DreamscapeEngine.Drawing.Sprites
         {
             lock (m_names)
             {
-                int i = m_names.IndexOf(name);
-                if (i < 0) { m_names.Add(name); i = m_names.Count - 1; }
-                return i;
+                // A numbered frame "x_07" is frame 7 of a block of its own, so a strip "x_01" to "x_70" spans 70 frames.
+                int digits = 0;
+                while (digits < name.Length && digits < 5 && char.IsDigit(name[name.Length - 1 - digits])) digits++;
+                string key = name.Substring(0, name.Length - digits);
+                int i = m_names.IndexOf(key);
+                if (i < 0) { m_names.Add(key); i = m_names.Count - 1; }
+                return digits == 0 ? i : 100000 * (i + 1) + int.Parse(name.Substring(key.Length));
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the DreamscapeEngine's positional sound (the maker's own engine, not in this
-// repository): sounds are louder near the closest listener and panned to its side.
+// repository): sounds are louder near the closest listener and panned to its side; a sound played at
+// an entity follows it while it plays and stops when the entity is disposed.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -12,7 +13,8 @@ namespace DreamscapeEngine
     {
         private const float C_HEARING_DISTANCE = 1500.0f;
         private readonly List<Entity> m_listeners = new List<Entity>();
-        private readonly List<KeyValuePair<SoundEffectInstance, Entity>> m_following = new List<KeyValuePair<SoundEffectInstance, Entity>>();
+        private class Following { public SoundEffectInstance Instance; public Entity Source; public float Volume; }
+        private readonly List<Following> m_following = new List<Following>();
 
         public void RegisterListener(Entity e) { if (!m_listeners.Contains(e)) m_listeners.Add(e); }
         public void UnRegisterListener(Entity e) { m_listeners.Remove(e); }
@@ -30,7 +32,7 @@ namespace DreamscapeEngine
         /// <summary>Plays the instance where the entity is, and keeps it following the entity while it plays.</summary>
         public SoundEffectInstance PlayPositionalSound(SoundEffectInstance instance, Entity source, float volume = 1.0f, bool loop = false)
         {
-            lock (m_following) m_following.Add(new KeyValuePair<SoundEffectInstance, Entity>(instance, source));
+            lock (m_following) m_following.Add(new Following { Instance = instance, Source = source, Volume = volume });
             return PlayPositionalSound(instance, source.Position, volume, loop);
         }
 
@@ -57,7 +59,12 @@ namespace DreamscapeEngine
         public void Update()
         {
             lock (m_following)
-                m_following.RemoveAll(p => p.Key.IsDisposed || p.Key.State == SoundState.Stopped);
+                foreach (Following f in m_following.ToArray())
+                {
+                    if (!f.Instance.IsDisposed && f.Instance.State != SoundState.Stopped && f.Source.IsDisposed) f.Instance.Stop();
+                    if (f.Instance.IsDisposed || f.Instance.State == SoundState.Stopped) m_following.Remove(f);
+                    else Place(f.Instance, f.Source.Position, f.Volume);
+                }
         }
 
         /// <summary>Stops every sound it placed and forgets the listeners.</summary>
@@ -65,7 +72,7 @@ namespace DreamscapeEngine
         {
             lock (m_following)
             {
-                foreach (KeyValuePair<SoundEffectInstance, Entity> p in m_following) if (!p.Key.IsDisposed) p.Key.Stop();
+                foreach (Following f in m_following) if (!f.Instance.IsDisposed) f.Instance.Stop();
                 m_following.Clear();
             }
             m_listeners.Clear();
