@@ -47,9 +47,11 @@ namespace BattleHavoc.Tests
 
         private bool AtStartScreen() { return Field<object>("IntroState").ToString() == "StartScreen" && Module.TextureDrawColor.A == 255; }
 
-        public T Field<T>(string name)
+        public T Field<T>(string name) { return Private<T>(Module, name); }
+
+        public static T Private<T>(object o, string name)
         {
-            return (T)typeof(BattleHavocModule).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Module);
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
         /// <summary>Runs frames with the keys held until the condition holds (loading threads get real time).</summary>

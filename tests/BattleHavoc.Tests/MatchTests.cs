@@ -52,14 +52,18 @@ namespace BattleHavoc.Tests
             game.ToLocalMatch();
             Tank killer = TankOf(0), victim = TankOf(1);
             int money = killer.ControllingPlayer.TotalMoney, score = killer.ControllingPlayer.TotalScore;
+            killer.ControllingPlayer.Awards.First(a => a.ID == 1).Unlocked = false;
 
             victim.DamageModule.ApplyDamage(10000, killer);
             Assert.True(victim.IsDestroyed);
             Assert.Equal(money + 50, killer.ControllingPlayer.TotalMoney);
             Assert.Equal(score + 50, killer.ControllingPlayer.TotalScore);
             Assert.True(killer.ControllingPlayer.Awards.First(a => a.ID == 1).Unlocked, "Tank Killer");
+            game.Run(0.1f);
+            Assert.True(GameDriver.Private<bool>(game.Module.AwardAnnouncer, "DisplayInUse"), "the award panel shows");
 
             game.RunUntil(() => game.Module.MultiplayerState == Round.BuyRound, 30);
+            Assert.False(GameDriver.Private<bool>(game.Module.AwardAnnouncer, "DisplayInUse"), "the award panel has gone");
 
             // The buy round: player one moves to the grenade, buys it with A and is done with Start.
             money = killer.ControllingPlayer.TotalMoney;
