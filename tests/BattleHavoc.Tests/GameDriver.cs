@@ -140,7 +140,7 @@ namespace BattleHavoc.Tests
             game.Run(0.5f);
             game.Press(Keys.Space);
             game.RunUntil(() => game.Module.SystemState == BattleHavocModule.BattleHavocSystemStates.MultiPlayer
-                && !BattleHavoc.Game.Entities.Units.Tank.ActiveTanks.Exists(t => t.FreezeMovement), 20);
+                && !BattleHavoc.Game.Entities.Units.Tank.ActiveTanks.Exists(t => t.FreezeInput), 20);
         }
     }
 

@@ -41,6 +41,16 @@ namespace BattleHavoc.Tests
             game.Run(1, Keys.E);
             Assert.True(tank.Position.X > x + 5, "the right trigger drives the tank right");
 
+            float aim = tank.Cannon.Rotation, power = tank.Cannon.Power;
+            game.Run(0.5f, Keys.D, Keys.S);
+            Assert.True(tank.Cannon.Rotation > aim, "the stick turns the cannon");
+            Assert.True(tank.Cannon.Power < power, "the stick lowers the power");
+
+            float y = tank.Position.Y;
+            game.Run(0.5f, Keys.R);
+            Assert.True(tank.Position.Y < y - 5, "X fires the jump jets");
+            game.Run(3);
+
             int shots = Projectile.LiveProjectiles;
             game.Press(Keys.Space);
             Assert.True(Projectile.LiveProjectiles > shots, "A fires the default cannon");
@@ -72,8 +82,10 @@ namespace BattleHavoc.Tests
             Assert.Equal(money - 30, killer.ControllingPlayer.TotalMoney);
             game.Press(Keys.Tab);
             game.Press(Keys.Back);
-            game.RunUntil(() => game.Module.MultiplayerState == Round.Playing && game.Module.CurrentRound == 2, 40);
-            Assert.NotNull(TankOf(0).Inventory.Search(5));
+            game.RunUntil(() => game.Module.MultiplayerState == Round.Playing && game.Module.CurrentRound == 2
+                && !Tank.ActiveTanks.Exists(t => t.FreezeInput), 40);
+            game.Press(Keys.C);
+            Assert.Equal("icon_bouncingbomb", TankOf(0).ActiveWeaponIcon);
         }
 
         [Fact]
@@ -124,7 +136,7 @@ namespace BattleHavoc.Tests
             for (int round = 1; round <= game.Module.MaxRounds; round++)
             {
                 game.RunUntil(() => game.Module.CurrentRound == round && game.Module.MultiplayerState == Round.Playing
-                    && !Tank.ActiveTanks.Exists(t => t.FreezeMovement), 60);
+                    && !Tank.ActiveTanks.Exists(t => t.FreezeInput), 60);
                 TankOf(1).DamageModule.ApplyDamage(10000, TankOf(0));
                 if (round == game.Module.MaxRounds) break;
                 game.RunUntil(() => game.Module.MultiplayerState == Round.BuyRound, 30);
