@@ -200,5 +200,16 @@ namespace BattleHavoc.Tests
             game.RunUntil(() => DreamscapeEngine.Game.Objects.Devices.Device.CooldownMultiplier == 5, 62);
             Assert.Equal(Round.Playing, game.Module.MultiplayerState);
         }
+
+        [Fact]
+        public void AShellFallsOntoATankAndItsHitPointsDrop()
+        {
+            game.ToLocalMatch();
+            Tank shooter = TankOf(0), target = TankOf(1);
+            float hitpoints = target.DamageModule.Hitpoints;
+            Projectile shell = (Projectile)game.Module.EntityFactory.Request(EntityTypeLibrary.GetType("DefaultProjectile"), shooter.ControllingPlayer, 0, true, true);
+            shell.Launch(shooter, target.Position - new Vector2(0, 80), Vector2.Zero);
+            game.RunUntil(() => target.DamageModule.Hitpoints < hitpoints, 3);
+        }
     }
 }
