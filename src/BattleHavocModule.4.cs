@@ -159,8 +159,8 @@ namespace BattleHavoc
         {
             if (fade)
             {
-                // With a fade, the unload and selector switch happen in the FadeIn completion
-                // callback, while the screen is covered. FadeOut then reveals the selector.
+                // With a fade, the unload and selector switch happen in the FadeOut completion
+                // callback, while the screen is covered. FadeIn then reveals the selector.
                 AnimationInstance.AnimationFinishedDelegate load_callback = delegate
                 {
                     UnloadCurrentStage();
@@ -168,10 +168,10 @@ namespace BattleHavoc
                     if (SinglePlayerOutOfTimeDisplay.IsActive) SinglePlayerOutOfTimeDisplay.DeActivate();
                     SingleplayerStageSelector.Activate(SingleplayerStage);
 
-                    FadeOut(null);
+                    FadeIn(null);
                 };
 
-                FadeIn(load_callback);
+                FadeOut(load_callback);
             }
             else
             {
@@ -201,9 +201,9 @@ namespace BattleHavoc
                 SingleplayerStage = stage;
                 ActiveMission = ParentGame.ResourceManager.Load<DreamscapeEngine.Game.Level.Mission>(ResourcePool.GameLevel, SingleplayerStageCache[stage].MissionFile);
                 ActiveMission.Load(this);
+                RefreshStage();
                 IsMissionLoaded = true;
                 IsMissionLoading = false;
-                RefreshStage();
             };
 
             t_mission_loader = new Thread(ts_mission_loader);

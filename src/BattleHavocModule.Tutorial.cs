@@ -251,7 +251,7 @@ namespace BattleHavoc
                 // The timer is truncated, not rounded. For example, 41.9 seconds counts as 41
                 // seconds, both for the fast-completion award and for the message.
                 int seconds = (int)this.TutorialTimer;
-                if (seconds <= C_SHORT_TUTORIAL_TIME)
+                if (seconds < C_SHORT_TUTORIAL_TIME)
                 {
                     MasterPlayer.UnlockAward((ushort)6);
                 }

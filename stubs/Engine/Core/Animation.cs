@@ -36,23 +36,32 @@ namespace DreamscapeEngine
 
         public uint ScheduleTask(float seconds, ScheduledTaskDelegate task, bool persistent)
         {
-            ScheduledTask t = new ScheduledTask { ID = m_next_id++, TimeLeft = seconds, Task = task, Persistent = persistent };
-            m_tasks.Add(t);
-            return t.ID;
+            lock (m_tasks)
+            {
+                ScheduledTask t = new ScheduledTask { ID = m_next_id++, TimeLeft = seconds, Task = task, Persistent = persistent };
+                m_tasks.Add(t);
+                return t.ID;
+            }
         }
 
-        public void CancelTask(uint id) { m_tasks.RemoveAll(t => t.ID == id); }
+        public void CancelTask(uint id) { lock (m_tasks) m_tasks.RemoveAll(t => t.ID == id); }
 
-        public void CancelAllTasks(bool includePersistent) { m_tasks.RemoveAll(t => includePersistent || !t.Persistent); }
+        public void CancelAllTasks(bool includePersistent) { lock (m_tasks) m_tasks.RemoveAll(t => includePersistent || !t.Persistent); }
 
+        /// <summary>Runs the tasks that are due. The game's loader threads schedule tasks too, hence the lock.</summary>
         public void Update(float elapsed)
         {
-            foreach (ScheduledTask t in m_tasks.ToArray())
+            ScheduledTask[] tasks;
+            lock (m_tasks) tasks = m_tasks.ToArray();
+            foreach (ScheduledTask t in tasks)
             {
-                if (!m_tasks.Contains(t)) continue;
-                t.TimeLeft -= elapsed;
-                if (t.TimeLeft > 0) continue;
-                m_tasks.Remove(t);
+                lock (m_tasks)
+                {
+                    if (!m_tasks.Contains(t)) continue;
+                    t.TimeLeft -= elapsed;
+                    if (t.TimeLeft > 0) continue;
+                    m_tasks.Remove(t);
+                }
                 t.Task();
             }
         }
@@ -141,27 +150,37 @@ namespace DreamscapeEngine.Animation
 
         private uint Start(IAnimatable target, string field, Vector4 from, Vector4 to, int components, float seconds, AnimationInstance.AnimationFinishedDelegate finished, Curve curve, bool persistent)
         {
-            AnimationInstance a = new AnimationInstance { ID = m_next_id++, Target = target, Field = field, From = from, To = to, Components = components, Duration = seconds, Curve = curve, OnFinished = finished, Persistent = persistent };
-            m_animations.Add(a);
+            AnimationInstance a;
+            lock (m_animations)
+            {
+                a = new AnimationInstance { ID = m_next_id++, Target = target, Field = field, From = from, To = to, Components = components, Duration = seconds, Curve = curve, OnFinished = finished, Persistent = persistent };
+                m_animations.Add(a);
+            }
             a.Apply(0);
             return a.ID;
         }
 
-        public void CancelAnimation(uint id) { m_animations.RemoveAll(a => a.ID == id); }
-        public void CancelAnimationsFor(IAnimatable target) { m_animations.RemoveAll(a => a.Target == target); }
-        public void CancelAllAnimations(bool includePersistent) { m_animations.RemoveAll(a => includePersistent || !a.Persistent); }
+        public void CancelAnimation(uint id) { lock (m_animations) m_animations.RemoveAll(a => a.ID == id); }
+        public void CancelAnimationsFor(IAnimatable target) { lock (m_animations) m_animations.RemoveAll(a => a.Target == target); }
+        public void CancelAllAnimations(bool includePersistent) { lock (m_animations) m_animations.RemoveAll(a => includePersistent || !a.Persistent); }
 
+        /// <summary>Moves every animation on. The game's loader threads start animations too, hence the lock.</summary>
         public void Update(float elapsed)
         {
-            foreach (AnimationInstance a in m_animations.ToArray())
+            AnimationInstance[] animations;
+            lock (m_animations) animations = m_animations.ToArray();
+            foreach (AnimationInstance a in animations)
             {
-                if (!m_animations.Contains(a)) continue;
-                a.Time += elapsed;
-                float t = a.Duration <= 0 ? 1 : MathHelper.Clamp(a.Time / a.Duration, 0, 1);
+                float t;
+                lock (m_animations)
+                {
+                    if (!m_animations.Contains(a)) continue;
+                    a.Time += elapsed;
+                    t = a.Duration <= 0 ? 1 : MathHelper.Clamp(a.Time / a.Duration, 0, 1);
+                    if (t >= 1) m_animations.Remove(a);
+                }
                 a.Apply(a.Curve != null ? a.Curve.Evaluate(t) : t);
-                if (t < 1) continue;
-                m_animations.Remove(a);
-                if (a.OnFinished != null) a.OnFinished();
+                if (t >= 1 && a.OnFinished != null) a.OnFinished();
             }
         }
     }
