@@ -124,11 +124,13 @@ namespace BattleHavoc.Tests
         {
             MainMenuView menu = game.ToMainMenu();
             menu.Choose("Multiplayer");
+            // The screens keep what an earlier visit chose, so every option is set by name.
+            menu.Option("Server Type", "Local");
             menu.Choose("Create Match");
-            game.Press(Keys.D);
-            // Deathmatch rounds take their shortest duration, one minute.
-            if (deathmatch) { game.Press(Keys.S); game.Press(Keys.D); }
-            else if (oneMinute) { for (int i = 0; i < 4; i++) game.Press(Keys.S); game.Press(Keys.D); }
+            menu.Option("Map Type", "Platforms");
+            menu.Option("Game Mode", deathmatch ? "Deathmatch" : "Elimination");
+            menu.Option("Round Count", "5");
+            menu.Option("Round Duration", deathmatch ? "1 Minutes" : oneMinute ? "1 Minute" : "Unlimited");
             menu.Choose("Create Game");
             game.RunUntil(() => game.Module.SystemState == BattleHavocModule.BattleHavocSystemStates.Lobby && game.Field<bool>("IsMissionLoaded"), 20);
         }
@@ -153,6 +155,15 @@ namespace BattleHavoc.Tests
         public ScreenSet Set { get { return m_driver.Field<ScreenSet>(m_field); } }
         public Screen Active { get { return Set.ActiveScreens.Last(); } }
         public Item Selected { get { return Active.Items.FirstOrDefault(i => i.IsSelected); } }
+        /// <summary>Down to the option, then right until it shows the value.</summary>
+        public void Option(string item, string value)
+        {
+            for (int i = 0; i < 10 && SelectedText != item; i++) m_driver.Press(Keys.S);
+            BattleHavoc.Game.Module.Menu.SimpleSelectItem option = (BattleHavoc.Game.Module.Menu.SimpleSelectItem)Selected;
+            for (int i = 0; i < 12 && option.SelectedName != value; i++) m_driver.Press(Keys.D);
+            Assert.Equal(value, option.SelectedName);
+        }
+
         /// <summary>Down until the item is selected, then A.</summary>
         public void Choose(string item)
         {
