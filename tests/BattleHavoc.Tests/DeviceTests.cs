@@ -86,7 +86,8 @@ namespace BattleHavoc.Tests
             Equip("SniperWeapon", 3);
             game.Press(Keys.Space);
             SniperProjectile round = Live<SniperProjectile>().Single();
-            PutInPath(b, round);
+            // Where the round is after one frame: a round this fast is only seen where each step ends.
+            PlaceAt(b, round.Position + round.LinearVelocity * GameDriver.Frame);
             game.Run(GameDriver.Frame);
             Assert.Equal(1700, round.LinearVelocity.Length(), 0);
             game.RunUntil(() => !round.IsImplemented, 1);

@@ -39,6 +39,7 @@ namespace BattleHavoc.Tests
         private GameDriver()
         {
             PlayerInput.ReadKeyboard = () => new KeyboardState();
+            DreamscapeEngine.DreamRandom.s_random = new Random(7);
             Game = new BattleHavocGame();
             Game.RunOneFrame();
             FirstState = Module.SystemState;

@@ -22,7 +22,8 @@ namespace DreamscapeEngine
 
     public static class DreamRandom
     {
-        private static readonly Random s_random = new Random();
+        /// <summary>Tests set a seeded one, so random platforms and drops repeat from run to run.</summary>
+        internal static Random s_random = new Random();
 
         public static float Float() { lock (s_random) return (float)s_random.NextDouble(); }
         public static float Float(float min, float max) { return min + Float() * (max - min); }
