@@ -26,6 +26,10 @@ namespace BattleHavoc.Tests
             game.ToLocalMatch();
             a = Tank.ActiveTanks.First(t => t.IsImplemented && t.ControllingPlayer == game.Module.Players[0]);
             b = Tank.ActiveTanks.First(t => t.IsImplemented && t.ControllingPlayer == game.Module.Players[1]);
+            // The platforms in a row with nothing above, so that no random layout stands in a shot's way.
+            for (int i = 0; i < game.Module.CurrentPlatforms.Count; i++) PlaceAt(game.Module.CurrentPlatforms[i], new Vector2(250 + 80 * i, 600));
+            PlaceAt(a, new Vector2(330, 560));
+            PlaceAt(b, new Vector2(810, 560));
             game.RunUntil(() => !a.FreezeInput, 10);
         }
 
@@ -43,12 +47,13 @@ namespace BattleHavoc.Tests
 
         private List<T> Live<T>() where T : Entity { return game.Module.EntityManager.ActiveEntities.OfType<T>().Where(e => e.IsImplemented && !e.IsFlaggedForRemoval).ToList(); }
 
-        /// <summary>Runs frames, keeping every entity of the type seen.</summary>
-        private HashSet<T> Watch<T>(float seconds, params Keys[] held) where T : Entity
+        /// <summary>Runs frames, counting the entities of the type that come alive (the factory reuses a removed one).</summary>
+        private int Watch<T>(float seconds, params Keys[] held) where T : Entity
         {
-            HashSet<T> seen = new HashSet<T>();
-            for (float t = 0; t < seconds; t += GameDriver.Frame) { game.Run(GameDriver.Frame, held); seen.UnionWith(Live<T>()); }
-            return seen;
+            int launched = 0;
+            List<T> before = Live<T>();
+            for (float t = 0; t < seconds; t += GameDriver.Frame) { game.Run(GameDriver.Frame, held); List<T> now = Live<T>(); launched += now.Except(before).Count(); before = now; }
+            return launched;
         }
 
         private void PlaceAt(Entity e, Vector2 position) { e.SetPosition(position); e.LinearVelocity = Vector2.Zero; }
@@ -70,7 +75,7 @@ namespace BattleHavoc.Tests
             PlaceAt(b, Ground(a));
 
             TankDevice pair = Equip("DoubleShotWeapon", 3);
-            Assert.Equal(2, Watch<DefaultProjectile>(0.4f, Keys.Space).Count);
+            Assert.Equal(2, Watch<DefaultProjectile>(0.4f, Keys.Space));
             Assert.Equal(2, pair.ResourceLevel);
             Assert.True(pair.CurrentCooldownPercent > 0.9f, "after the second shot the full 5 s cooldown runs");
 
@@ -218,7 +223,7 @@ namespace BattleHavoc.Tests
             game.Run(3);
 
             TankDevice stinger = Equip("StingerWeapon", 2);
-            Assert.Equal(8, Watch<StingerProjectile>(0.8f, Keys.Space).Count);
+            Assert.Equal(8, Watch<StingerProjectile>(0.8f, Keys.Space));
             Assert.Equal(1, stinger.ResourceLevel);
             Assert.Contains(Live<StingerProjectile>(), s => s.Damage == 10);
             game.Run(0.9f);
@@ -241,9 +246,9 @@ namespace BattleHavoc.Tests
             game.Press(Keys.Space);
             HavocSprinklerProjectile sprinkler = Live<HavocSprinklerProjectile>().Single();
             PlaceAt(sprinkler, Ground(a));
-            HashSet<DeathBlossomProjectileSub> children = Watch<DeathBlossomProjectileSub>(1.2f);
+            int children = Watch<DeathBlossomProjectileSub>(1.2f);
             Assert.False(sprinkler.IsImplemented);
-            Assert.InRange(children.Count, 20, 21);
+            Assert.InRange(children, 20, 21);
         }
 
         [Fact]
