@@ -43,8 +43,6 @@ namespace BattleHavoc.Tests
             return a.Inventory.CurrentWeapon;
         }
 
-        private static T Private<T>(object o, string field) { return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
-
         private List<T> Live<T>() where T : Entity { return game.Module.EntityManager.ActiveEntities.OfType<T>().Where(e => e.IsImplemented && !e.IsFlaggedForRemoval).ToList(); }
 
         /// <summary>Runs frames, counting the entities of the type that come alive (the factory reuses a removed one).</summary>
@@ -82,9 +80,9 @@ namespace BattleHavoc.Tests
             TankDevice gun = Equip("MachineGunWeapon", 200);
             game.Run(1, Keys.Space);
             Assert.InRange(200 - gun.ResourceLevel, 7, 9);
-            Assert.True(Private<bool>(a, "IsMachineGunSoundPlaying"));
+            Assert.True(GameDriver.Private<bool>(a, "IsMachineGunSoundPlaying"));
             game.Run(0.1f);
-            Assert.False(Private<bool>(a, "IsMachineGunSoundPlaying"));
+            Assert.False(GameDriver.Private<bool>(a, "IsMachineGunSoundPlaying"));
             game.Run(1.5f);
 
             b.DamageModule.Repair();
@@ -121,7 +119,7 @@ namespace BattleHavoc.Tests
             game.Press(Keys.Space);
             GrenadeProjectile grenade = Live<GrenadeProjectile>().Single();
             PlaceAt(grenade, Ground(a));
-            game.RunUntil(() => Private<uint>(grenade, "FuseTimer") != 0, 2);
+            game.RunUntil(() => GameDriver.Private<uint>(grenade, "FuseTimer") != 0, 2);
             game.Run(3.8f);
             Assert.True(grenade.IsImplemented, "the fuse runs 4 s");
             PlaceAt(b, grenade.Position + new Vector2(25, 0));
@@ -141,7 +139,7 @@ namespace BattleHavoc.Tests
             game.Press(Keys.Space);
             BioCloudProjectile cloud = Live<BioCloudProjectile>().Single();
             PlaceAt(cloud, Ground(a));
-            game.RunUntil(() => Private<bool>(cloud, "IsDeployed"), 3);
+            game.RunUntil(() => GameDriver.Private<bool>(cloud, "IsDeployed"), 3);
             PlaceAt(b, cloud.Position + new Vector2(60, -20));
             b.CollisionBody.IgnoreGravity = true;
             game.Run(1.1f);
@@ -155,7 +153,7 @@ namespace BattleHavoc.Tests
             game.Press(Keys.Space);
             OrbitalLaserProjectile marker = Live<OrbitalLaserProjectile>().Single();
             PlaceAt(marker, Ground(a));
-            game.RunUntil(() => Private<bool>(marker, "IsDeployed"), 2);
+            game.RunUntil(() => GameDriver.Private<bool>(marker, "IsDeployed"), 2);
             PlaceAt(b, new Vector2(marker.Position.X + 70, marker.Position.Y - 300));
             b.CollisionBody.IgnoreGravity = true;
             game.Run(0.7f);
@@ -236,11 +234,11 @@ namespace BattleHavoc.Tests
             game.Press(Keys.Space);
             Assert.Equal(10, Live<AntiAirProjectile>().Count);
             game.Run(0.2f);
-            Assert.False(Private<bool>(b, "JumpJetsEnabled"));
+            Assert.False(GameDriver.Private<bool>(b, "JumpJetsEnabled"));
             game.Run(1);
             Assert.Empty(Live<AntiAirProjectile>());
             game.Run(4);
-            Assert.True(Private<bool>(b, "JumpJetsEnabled"), "jets back after 5 s");
+            Assert.True(GameDriver.Private<bool>(b, "JumpJetsEnabled"), "jets back after 5 s");
 
             Equip("HavocSprinklerWeapon", 1);
             game.Press(Keys.Space);
@@ -323,7 +321,7 @@ namespace BattleHavoc.Tests
             Assert.True(qf.IsActive);
 
             Keys[] padTwo = { Keys.RightControl, Keys.RightShift, Keys.OemQuestion, Keys.OemPeriod };
-            byte[] code = Private<byte[]>(qf, "CurrentKeyCode");
+            byte[] code = GameDriver.Private<byte[]>(qf, "CurrentKeyCode");
             Player loser = b.ControllingPlayer;
             int money = loser.TotalMoney;
             // The third button wrong first: the sequence starts again.

@@ -50,9 +50,12 @@ namespace BattleHavoc.Tests
 
         public T Field<T>(string name) { return Private<T>(Module, name); }
 
+        /// <summary>A field of the object, else a property, whatever its access.</summary>
         public static T Private<T>(object o, string name)
         {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+            const BindingFlags all = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+            FieldInfo f = o.GetType().GetField(name, all);
+            return (T)(f != null ? f.GetValue(o) : o.GetType().GetProperty(name, all).GetValue(o));
         }
 
         /// <summary>Runs frames with the keys held until the condition holds (loading threads get real time).</summary>

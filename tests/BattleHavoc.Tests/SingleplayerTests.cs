@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BattleHavoc.Game.Entities;
 using BattleHavoc.Game.Entities.Units;
 using BattleHavoc.Game.Module.Menu;
@@ -17,13 +16,6 @@ namespace BattleHavoc.Tests
     public class SingleplayerTests
     {
         private readonly GameDriver game = GameDriver.Shared;
-
-        private static T Get<T>(object o, string name)
-        {
-            BindingFlags all = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-            FieldInfo f = o.GetType().GetField(name, all);
-            return (T)(f != null ? f.GetValue(o) : o.GetType().GetProperty(name, all).GetValue(o));
-        }
 
         private StageSelector Selector { get { return game.Field<StageSelector>("SingleplayerStageSelector"); } }
         private Tank PlayerTank { get { return game.Field<Tank>("SinglePlayerTank"); } }
@@ -43,7 +35,7 @@ namespace BattleHavoc.Tests
             game.RunUntil(() => game.Field<SinglePlayerLoadScreen>("SingleplayerLoadingScreen") != null && !game.Module.IsLoadingActive, 30);
             SinglePlayerLoadScreen hints = game.Field<SinglePlayerLoadScreen>("SingleplayerLoadingScreen");
             Assert.True(hints.IsActive);
-            Assert.Contains(Get<string>(hints, "Hint"), Get<string[]>(hints, "Hints").Select(h => h.Replace("\\n", "\n")));
+            Assert.Contains(GameDriver.Private<string>(hints, "Hint"), GameDriver.Private<string[]>(hints, "Hints").Select(h => h.Replace("\\n", "\n")));
             game.Press(Keys.Space);
             game.RunUntil(() => !hints.IsActive && Selector.IsActive, 2);
             game.Run(0.5f);
@@ -61,17 +53,17 @@ namespace BattleHavoc.Tests
         {
             // The first stage was finished in 70 s: over its 60 s bronze time, so no medal and stage 2 stays locked.
             ToStageSelect(70);
-            Assert.Equal("YOUR BEST: 1:10:00", Get<string>(Selector, "SelectedStageBestTime"));
-            Assert.Equal(0, Get<int>(Selector, "SelectedStage"));
+            Assert.Equal("YOUR BEST: 1:10:00", GameDriver.Private<string>(Selector, "SelectedStageBestTime"));
+            Assert.Equal(0, GameDriver.Private<int>(Selector, "SelectedStage"));
 
             game.Press(Keys.F);
-            object panel = Get<object>(Selector, "BestTimesPanel");
-            Assert.True(Get<bool>(panel, "IsActive"));
-            Assert.Equal("Your Best Time: 1:10:00", Get<string>(panel, "YourBestTimeString"));
+            object panel = GameDriver.Private<object>(Selector, "BestTimesPanel");
+            Assert.True(GameDriver.Private<bool>(panel, "IsActive"));
+            Assert.Equal("Your Best Time: 1:10:00", GameDriver.Private<string>(panel, "YourBestTimeString"));
             Assert.Contains(FastestTimeManager.GetFastestTimesForLevel(0), r => r.Time == 70 && r.GamerTag == GameModule.MasterPlayer.Name);
             game.Run(0.5f);
             game.Press(Keys.Escape);
-            game.RunUntil(() => !Get<bool>(panel, "IsActive"), 1);
+            game.RunUntil(() => !GameDriver.Private<bool>(panel, "IsActive"), 1);
             Assert.True(Selector.IsActive);
 
             // Stage 2 is locked by the medal rule and stage 3 by the trial: A gives a message and loads nothing.
@@ -172,12 +164,12 @@ namespace BattleHavoc.Tests
             exit.SetPosition(PlayerTank.Position);
             game.RunUntil(() => game.Module.IsGamePaused, 1);
             object exitDisplay = game.Field<object>("SingleplayerExitDisplay");
-            Assert.True(Get<bool>(exitDisplay, "IsActive"));
+            Assert.True(GameDriver.Private<bool>(exitDisplay, "IsActive"));
 
             // Well under the 30 s gold time: best time, gold medal, Golden Touch; the all-gold setting needs every stage.
             float time = Clock;
             Assert.InRange(time, 1, 5);
-            Assert.Equal(SingleplayerMedal.MedalType.Gold, Get<SingleplayerMedal.MedalType>(exitDisplay, "MedalType"));
+            Assert.Equal(SingleplayerMedal.MedalType.Gold, GameDriver.Private<SingleplayerMedal.MedalType>(exitDisplay, "MedalType"));
             Assert.True(GameModule.MasterPlayer.Awards.First(a => a.ID == 7).Unlocked);
             Assert.NotEqual(1, GameModule.MasterPlayer.Settings[0]);
 

@@ -1,6 +1,4 @@
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using BattleHavoc.Game.Entities;
 using BattleHavoc.Game.Entities.Units;
 using BattleHavoc.Game.Module.Menu;
@@ -28,7 +26,7 @@ namespace BattleHavoc.Tests
         private BattleHavocModule Module { get { return game.Module; } }
         private Tank Tank { get { return game.Field<Tank>("TutorialTank"); } }
         private string Step { get { return game.Field<object>("CurrentTutorialStep").ToString(); } }
-        private bool JumpJets { get { return (bool)typeof(Tank).GetField("JumpJetsEnabled", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Tank); } }
+        private bool JumpJets { get { return GameDriver.Private<bool>(Tank, "JumpJetsEnabled"); } }
         private static readonly string[] Steps = { "Driving", "Shooting", "Flying", "FlyingMeter", "UseCamera", "SelectChainGun", "DestroyTargets", "Complete" };
 
         /// <summary>Root > Tutorial, until the level is loaded and its first panel shows.</summary>
@@ -117,15 +115,6 @@ namespace BattleHavoc.Tests
             if (Step != step) Advance(SelectTheChainGun);
             if (Step != step) Advance(() => DestroyTargets(7));
             Assert.Equal(step, Step);
-        }
-
-        private string MessageText
-        {
-            get
-            {
-                object message = ((IEnumerable)typeof(MessageBox).GetField("s_queue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Cast<object>().First();
-                return string.Join(" ", (string[])message.GetType().GetField("Lines").GetValue(message));
-            }
         }
 
         [Fact]
@@ -268,7 +257,7 @@ namespace BattleHavoc.Tests
             game.RunUntil(() => game.Field<float>("TutorialTimer") >= 60.2f, 70);
             Reach(7);
             Assert.True(MessageBox.IsVisible);
-            Assert.Contains("in 60 seconds", MessageText);
+            Assert.Contains("in 60 seconds", GameDriver.MessageText);
             Assert.True(GameModule.MasterPlayer.Awards.First(a => a.ID == 5).Unlocked);
             Assert.False(GameModule.MasterPlayer.Awards.First(a => a.ID == 6).Unlocked);
             game.Press(Keys.Space);
