@@ -62,15 +62,15 @@ namespace DreamscapeEngine
 
         public T Load<T>(ResourcePool pool, string path)
         {
-            string key = path.Replace('\\', '/');
+            string key = path.Replace('\\', '/'), id = key + ":" + typeof(T).Name;
             lock (m_cache)
             {
                 object asset;
-                if (!m_cache.TryGetValue(key + ":" + typeof(T).Name, out asset))
+                if (!m_cache.TryGetValue(id, out asset))
                 {
                     asset = File.Exists(Path.Combine(m_root, key + ".xnb")) ? m_content.Load<T>(key) : Placeholder(typeof(T), key);
-                    m_cache[key + ":" + typeof(T).Name] = asset;
-                    m_pools[key + ":" + typeof(T).Name] = pool;
+                    m_cache[id] = asset;
+                    m_pools[id] = pool;
                 }
                 return (T)asset;
             }
