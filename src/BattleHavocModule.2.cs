@@ -272,6 +272,7 @@ namespace BattleHavoc
 							// show message
 							MessageBox.Show(null, string.Format("Failed to join invited session because {0} is not allowed to play in Xbox live games.", g.Gamertag));
 							InviteFailed = true;
+							AcceptedInvitePending = false;
 						}
 					}
 				}
@@ -668,7 +669,7 @@ namespace BattleHavoc
 				kill_p.ConsumeKill(false);
 
 				// award
-				if (source.Type == 56) kill_p.UnlockAward(4);
+				if (source != null && source.Type == 56) kill_p.UnlockAward(4);
 				Announce(string.Format("{0} just killed himself!", kill_p.Name), kill_p.Color.Color, true, true);
 			}
 			else if (tank.WasKilledDuringResurrection) // our tank is currently resurrecting, so no actual kill is allowed

@@ -66,7 +66,7 @@ namespace BattleHavoc
                 if (liveTank != null)
                 {                    
                     // Was there only one remaining?
-                    if (Tank.ActiveTanks.Count > 2 && Tank.ActiveTanks.CountLiveTanks() == 1)
+                    if (Tank.ActiveTanks.Count > 1 && Tank.ActiveTanks.CountLiveTanks() == 1)
                     {
                         TaskScheduler.ScheduleTask(0.5f, delegate()
                         {

@@ -37,8 +37,9 @@ namespace BattleHavoc
         public event BuyScreenFinishedCallBack OnBuyFinished;
 
         /// <summary>
-        /// Must be called before each buy round; it restarts the timer and reopens the shop for
-        /// every current player. Slots beyond Players.Count keep their old values.
+        /// Must be called before each buy round; it restarts the timer and reopens the shop, with
+        /// the details closed, for every current player. Slots beyond Players.Count keep their old
+        /// values, which IsBuying does not read.
         /// </summary>
         public void Reset(float time)
         {
@@ -59,6 +60,7 @@ namespace BattleHavoc
             for (int i = 0; i < m_parent_module.Players.Count; ++i)
             {
                 m_buying[i] = true;
+                m_details_visible[i] = false;
                 m_selected_item[i] = 0;
             }
         }
@@ -67,9 +69,8 @@ namespace BattleHavoc
         {
             get
             {
-                // Scans all 8 slots, not only current players, so a stale true flag in an unused
-                // slot keeps this true until the timer runs out.
-                for (int i = 0; i < m_buying.Length; ++i)
+                // Scans only the current players' slots; a player who left keeps no round open.
+                for (int i = 0; i < m_parent_module.Players.Count; ++i)
                     if (m_buying[i])
                         return true;
                 return false;

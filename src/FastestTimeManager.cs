@@ -134,12 +134,17 @@ namespace BattleHavoc
                         File.Delete(filename);
                     FileStream file = new FileStream(filename, FileMode.Create);
 
-                    //serialize the fastest times to a file
-                    XmlSerializer ser = new XmlSerializer(typeof(List<List<FastestTimeRecord>>));
-                    ser.Serialize(file, FastestTimesCache);
-
-                    file.Close();
-                    file.Dispose();
+                    try
+                    {
+                        //serialize the fastest times to a file
+                        XmlSerializer ser = new XmlSerializer(typeof(List<List<FastestTimeRecord>>));
+                        ser.Serialize(file, FastestTimesCache);
+                    }
+                    finally
+                    {
+                        file.Close();
+                        file.Dispose();
+                    }
 
                     IsSaveRequired = false;
                 }

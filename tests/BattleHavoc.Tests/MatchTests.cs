@@ -61,7 +61,7 @@ namespace BattleHavoc.Tests
         {
             game.ToLocalMatch();
             Tank killer = TankOf(0), victim = TankOf(1);
-            int money = killer.ControllingPlayer.TotalMoney, score = killer.ControllingPlayer.TotalScore;
+            int money = killer.ControllingPlayer.TotalMoney, score = killer.ControllingPlayer.TotalScore, wins = killer.ControllingPlayer.RoundWins;
             killer.ControllingPlayer.Awards.First(a => a.ID == 1).Unlocked = false;
 
             victim.DamageModule.ApplyDamage(10000, killer);
@@ -74,6 +74,7 @@ namespace BattleHavoc.Tests
 
             game.RunUntil(() => game.Module.MultiplayerState == Round.BuyRound, 30);
             Assert.False(GameDriver.Private<bool>(game.Module.AwardAnnouncer, "DisplayInUse"), "the award panel has gone");
+            Assert.Equal(wins + 1, killer.ControllingPlayer.RoundWins);
 
             // The buy round: player one moves to the grenade, buys it with A and is done with Start.
             money = killer.ControllingPlayer.TotalMoney;

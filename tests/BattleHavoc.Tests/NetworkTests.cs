@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using BattleHavoc.Game.Module.Menu;
 using BattleHavoc.Networking;
 using Microsoft.Xna.Framework;
@@ -106,6 +107,13 @@ namespace BattleHavoc.Tests
                     Assert.IsNotType<ConnectScreen>(menu.Active);
                     if (!(menu.Active is MultiplayerScreen)) game.Press(Keys.Escape);
                 }
+
+                // An invite the engine accepts for gamers not on LIVE is refused once, not every frame.
+                typeof(DreamscapeEngine.Game.GameModule).GetField("AcceptedInvitePending", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.Module, true);
+                game.Run(0.2f);
+                Assert.Contains("Failed to join invited session", GameDriver.MessageText);
+                Assert.False(game.Field<bool>("AcceptedInvitePending"));
+                while (DreamscapeEngine.MessageBox.IsVisible) game.Press(Keys.Space);
                 Assert.Equal(BattleHavocModule.BattleHavocSystemStates.Menu, game.Module.SystemState);
                 Assert.Null(game.Module.NetworkManager.ActiveSession);
             }
