@@ -134,7 +134,7 @@ namespace BattleHavoc.Tests
             menu.Option("Map Type", "Platforms");
             menu.Option("Game Mode", deathmatch ? "Deathmatch" : "Elimination");
             menu.Option("Round Count", "5");
-            menu.Option("Round Duration", deathmatch ? "1 Minutes" : oneMinute ? "1 Minute" : "Unlimited");
+            menu.Option("Round Duration", deathmatch || oneMinute ? "1 Minute" : "Unlimited");
             menu.Choose("Create Game");
             game.RunUntil(() => game.Module.SystemState == BattleHavocModule.BattleHavocSystemStates.Lobby && game.Field<bool>("IsMissionLoaded"), 20);
         }

@@ -203,8 +203,8 @@ namespace BattleHavoc.Game.Entities.Projectiles
             {
                 if (IsDeployed)
                 {
-                    IsDeployed = false;
                     Remove();
+                    IsDeployed = false;
                 }
             });
 

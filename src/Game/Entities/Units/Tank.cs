@@ -1101,9 +1101,9 @@ namespace BattleHavoc.Game.Entities.Units
                 Inventory.HandleInput(input, elapsed);
             }
 
-            // Cleared every frame. UseEnergyJumpJets sets it again while the button is held, which
-            // lets the 0.2 start threshold apply after the button is released.
-            JumpJetsActive = false;
+            // Cleared once the button is released, so the 0.2 start threshold applies again; while
+            // it is held, UseEnergyJumpJets keeps it set until the energy runs out.
+            if (!input.ButtonX.IsPressed) JumpJetsActive = false;
         }
 
         public override void Draw()

@@ -247,6 +247,7 @@ namespace BattleHavoc.Game.Module.Menu
             // schedule another search.
             if (best_index == -1)
             {
+                sessions.Dispose();
                 if (FailAttemps >= C_MAX_FAIL_ATTEMPS)
                     MessageBox.Show(null,
                         "Could not find a valid network session to join.",

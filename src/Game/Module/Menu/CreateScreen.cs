@@ -158,7 +158,7 @@ namespace BattleHavoc.Game.Module.Menu
 				case MultiplayerGameTypeEnum.Deathmatch:
 				{
 					// Deathmatch offers no "Unlimited" entry, so a round always has a time limit.
-					m_round_duration.AddItem("1 Minutes", 1);
+					m_round_duration.AddItem("1 Minute", 1);
 					m_round_duration.AddItem("2 Minutes", 2);
 					m_round_duration.AddItem("3 Minutes", 3);
 					m_round_duration.AddItem("4 Minutes", 4);

@@ -160,6 +160,7 @@ namespace BattleHavoc.Game.Module.Singleplayer
             // Closing is blocked while an open or close animation is running, so a B press during
             // the slide is dropped rather than queued.
             if (IsAnimating) return;
+            IsAnimating = true;
 
             ParentModule.Animator.Animate(this, "OverlayColor", new Vector4(0, 0, 0, 0.75f), Color.TransparentBlack.ToVector4(),
                 0.25f);

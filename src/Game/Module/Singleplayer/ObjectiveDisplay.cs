@@ -60,7 +60,7 @@ namespace BattleHavoc.Game.Module.Singleplayer
         {
             // The press is voided so the same A press does not also reach the tank once its input
             // is unfrozen.
-            if (GameModule.MasterPlayerInput.ButtonA.IsPressed)
+            if (GameModule.MasterPlayerInput.ButtonA.IsNewlyPressed)
             {
                 GameModule.MasterPlayerInput.ButtonA.VoidLastPress();
                 // Only the first active tank is unfrozen, so single-player assumes the player's

@@ -122,9 +122,6 @@ namespace BattleHavoc.Game.Module.Singleplayer
             if (!this.MasterPlayer.CanSaveData)
 				return;
 
-			// Cleared before writing, so a failed serialize still leaves the data marked clean.
-			this.NeedSave = false;
-
 			// Delete the file if it already exists
             string fullpath = Path.Combine( this.MasterPlayer.StorageContainer.Path, "singleplayer_cache.dat" );
 			if( File.Exists( fullpath ))
@@ -136,6 +133,9 @@ namespace BattleHavoc.Game.Module.Singleplayer
 			try
 			{
 				xml_serializer.Serialize( file, this );
+
+				// Cleared once written, so a failed serialize leaves the data to be saved again.
+				this.NeedSave = false;
 			}
 			catch
 			{ }
